@@ -1,0 +1,106 @@
+using LogReaderNET.Enums;
+using LogReaderNET.Model;
+using GALTETOR.Common;
+using GALTETOR.Common.Enums;
+using GALTETOR.DbContext;
+using GALTETOR.Device;
+using GALTETOR.Model.DB;
+using SQLiteDB.Config;
+using SQLiteDB.ModelFramework;
+using System;
+using System.Data.SQLite;
+using System.Linq;
+using System.Reflection;
+
+namespace GALTETOR.Generic
+{
+    public partial class Logger : IDisposable
+    {
+        private void ReadRecordsNewVersion(QueuedLog log)
+        {
+            uint recordIndex = 0;
+            bool asc = true;
+
+            DateTime endTime = log.EndDate;
+
+            try
+            {
+                log.Status = LogStatus.READING;
+                LogStatuses[log.LogType] = LogStatus.READING;
+                ResetList(log.LogType);
+                GetRecordsFromDB(log);
+                if (log.StartDate.Year == 1970 && log.EndDate.Year == 1970)
+                {
+                    SetRecordIndex(log.LogType, uint.MaxValue);
+                    log.EndDate = DateTime.MaxValue;
+                    endTime = log.EndDate;
+                }
+                else
+                    SetLogTime(log.LogType, log.EndDate);
+
+
+                dynamic oluk = GetRecordFromDevice(log.LogType);
+                recordIndex = oluk.RecordIndex;
+
+                while (!_abortFlag && endTime > log.StartDate && _isAutoRead)
+                {
+                    /// Result de var dersek RecordIndex deger--- Cihazdan sonraki degeri al ve kontrole devam et.
+                    if (Results.ContainsKey(log.LogType) && Results[log.LogType].Any(q => q.RecordIndex == recordIndex))
+                    {
+                        recordIndex--;
+                        asc = true;
+                        continue;
+                    }
+
+                    if (asc)
+                        SetRecordIndex(log.LogType, recordIndex);
+
+                    dynamic dynamicLOG = GetRecordFromDevice(log.LogType);
+                    using (dynamicLOG)
+                    {
+                        if (dynamicLOG == null)
+                        {
+                            recordIndex--;
+                            asc = true;
+                            continue;
+                        }
+
+                        endTime = dynamicLOG.END_TIME;
+                        recordIndex = dynamicLOG.RecordIndex - 1;
+
+                        if (dynamicLOG.END_TIME > new DateTime(2100, 1, 1) && dynamicLOG.START_TIME > new DateTime(2100, 1, 1))
+                        {
+                            Console.WriteLine("2100 tarihli kayit geldigi icin okuma birakildi");
+                            break;
+                        }
+                        if ((dynamicLOG.START_TIME >= log.StartDate && dynamicLOG.START_TIME <= log.EndDate)
+                            || (dynamicLOG.END_TIME >= log.StartDate && dynamicLOG.END_TIME <= log.EndDate)
+                            || (dynamicLOG.START_TIME <= log.StartDate && dynamicLOG.END_TIME >= log.EndDate))
+                        {
+                            AddRecord2List(log.LogType, dynamicLOG);
+                        }
+                        else
+                        {
+                            Console.WriteLine("Okunan deger belirtilen tarih araliginda olmadigi icin okuma sonlandirildi.");
+                            break;
+                        }
+                    }
+
+                    asc = false;
+                }
+
+                _abortFlag = false;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
+            }
+            finally
+            {
+                log.Status = LogStatus.NOTHING;
+                LogStatuses[log.LogType] = LogStatus.NOTHING;
+                Console.WriteLine(log.LogType + " stopped");
+            }
+        }
+    }
+}
