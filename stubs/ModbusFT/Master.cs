@@ -6,6 +6,7 @@
 using System;
 using System.Diagnostics;
 using System.IO.Ports;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -123,14 +124,21 @@ namespace ModbusFT
                     }
                     else
                     {
+                        // A non-blocking connect waited on with Poll: no thread-pool thread is
+                        // needed, since the drivers keep pool threads busy with their queues.
                         var s = new Socket(SocketType.Stream, ProtocolType.Tcp);
                         try
                         {
-                            if (!s.ConnectAsync(_host, _tcpPort).Wait(TimeoutMs) || !s.Connected)
+                            s.Blocking = false;
+                            IPAddress[] addresses = Dns.GetHostAddresses(_host);
+                            try { s.Connect(Array.Find(addresses, a => a.AddressFamily == AddressFamily.InterNetwork) ?? addresses[0], _tcpPort); }
+                            catch (SocketException e) when (e.SocketErrorCode == SocketError.WouldBlock || e.SocketErrorCode == SocketError.InProgress) { }
+                            if (!s.Poll(TimeoutMs * 1000, SelectMode.SelectWrite) || (int)s.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error) != 0)
                             {
                                 s.Dispose();
                                 return (ushort)Modbus.ModBusErrors.ConnectTimeout;
                             }
+                            s.Blocking = true;
                         }
                         catch
                         {
