@@ -29,11 +29,11 @@ namespace GALTETOR.Common
                     }
                     else
                     {
-                        return LogReaderNET.Enums.ConnectionType.Ethernet;
+                        return LogReaderNET.Enums.ConnectionType.TcpIp;
                     }
                 }
 
-                return LogReaderNET.Enums.ConnectionType.Ethernet;
+                return LogReaderNET.Enums.ConnectionType.TcpIp;
             }
         }
 
@@ -51,7 +51,7 @@ namespace GALTETOR.Common
                     // The logger is built once and cached. Ethernet needs TcpPort, and serial
                     // needs ComPort, BaudRate, DataBits, StopBit and Parity. Any of these left
                     // null makes .Value throw here.
-                    return log = ConnectionType == LogReaderNET.Enums.ConnectionType.Ethernet ?
+                    return log = ConnectionType == LogReaderNET.Enums.ConnectionType.TcpIp ?
                         new GALTETOR.Generic.Logger(_entityItem.ID, _entityItem.Nad, _entityItem.HostIP, _entityItem.TcpPort.Value) :
                         new GALTETOR.Generic.Logger(_entityItem.ID, _entityItem.Nad, _entityItem.ComPort.Value, _entityItem.BaudRate.Value, _entityItem.DataBits.Value, _entityItem.StopBit.Value, _entityItem.Parity.Value);
                 }

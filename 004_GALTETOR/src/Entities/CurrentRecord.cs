@@ -7,7 +7,6 @@ namespace GALTETOR.Entities
 	using ModbusFT.Common;
 	using SQLiteDB;
 	using System.Data.SQLite;
-	using SQLiteDB.Base;
 
 	/// <summary>
 	/// One interval of average, maximum and minimum currents for a meter. It is decoded from 48

@@ -4,8 +4,8 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Reflection;
 using ModbusFT.Common;
-using GALTETOR.Common.Enums;
-using GALTETOR.Common.Helper;
+using static GALTETOR.Common.Enums;
+using static GALTETOR.Common.Helper;
 using SQLiteDB;
 
 namespace GALTETOR.Entities

@@ -1,5 +1,5 @@
 using ModbusFT.Common;
-using GALTETOR.Common.Enums;
+using static GALTETOR.Common.Enums;
 using SQLiteDB;
 using System;
 using System.Data;

@@ -7,7 +7,6 @@ namespace GALTETOR.Entities
 	using ModbusFT.Common;
 	using SQLiteDB;
 	using System.Data.SQLite;
-	using SQLiteDB.Base;
 
 	/// <summary>
 	/// One interval of peak power values for a meter. It is built either from an 86-register read

@@ -1,6 +1,6 @@
 namespace GALTETOR.Generic
 {
-    using GALTETOR.Common.Enums;
+    using static GALTETOR.Common.Enums;
     using ModbusFT;
     using System;
     using System.Reflection;

@@ -1,14 +1,10 @@
 using System;
 using System.Linq;
-using GALTETOR.Common.LogFormats;
-using GALTETOR.Common.Enums;
+using static GALTETOR.Common.Enums;
 using LogReaderNET;
-using LogReaderNET.Enums;
+using LogStatus = LogReaderNET.Enums.LogStatus;
 using System.Reflection;
-using GALTETOR.SQLiteDBManager;
 using SQLiteDB;
-using LogReaderNET.Models;
-using SQLiteDB.Models;
 
 namespace GALTETOR.Generic
 {
@@ -20,8 +16,8 @@ namespace GALTETOR.Generic
             var tgend = log.EndDate;
             try
             {
-                log.Status = LogStatus.Reading;
-                LogStatuses[log.LogType] = LogStatus.Reading;
+                log.Status = LogStatus.OnProgress;
+                LogStatuses[log.LogType] = LogStatus.OnProgress;
                 ResetList(log.LogType);
                 GetRecordsFromDB(log);
                 SetLogTime(log.LogType, tgend);
@@ -47,7 +43,7 @@ namespace GALTETOR.Generic
                         }
                     }
 
-                    var record = GetRecordFromDevice(log.LogType);
+                    dynamic record = GetRecordFromDevice(log.LogType);
                     using (record)
                     {
                         if (record == null) continue;

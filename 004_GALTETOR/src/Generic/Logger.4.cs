@@ -1,12 +1,6 @@
-using LogReaderNET.Enums;
-using LogReaderNET.Model;
+using LogStatus = LogReaderNET.Enums.LogStatus;
 using GALTETOR.Common;
-using GALTETOR.Common.Enums;
-using GALTETOR.DbContext;
-using GALTETOR.Device;
-using GALTETOR.Model.DB;
-using SQLiteDB.Config;
-using SQLiteDB.ModelFramework;
+using static GALTETOR.Common.Enums;
 using System;
 using System.Data.SQLite;
 using System.Linq;
@@ -25,8 +19,8 @@ namespace GALTETOR.Generic
 
             try
             {
-                log.Status = LogStatus.READING;
-                LogStatuses[log.LogType] = LogStatus.READING;
+                log.Status = LogStatus.OnProgress;
+                LogStatuses[log.LogType] = LogStatus.OnProgress;
                 ResetList(log.LogType);
                 GetRecordsFromDB(log);
                 if (log.StartDate.Year == 1970 && log.EndDate.Year == 1970)
@@ -97,8 +91,8 @@ namespace GALTETOR.Generic
             }
             finally
             {
-                log.Status = LogStatus.NOTHING;
-                LogStatuses[log.LogType] = LogStatus.NOTHING;
+                log.Status = LogStatus.Stopped;
+                LogStatuses[log.LogType] = LogStatus.Stopped;
                 Console.WriteLine(log.LogType + " stopped");
             }
         }

@@ -1,8 +1,8 @@
 using System;
 using LogReaderNET;
-using LogReaderNET.Enums;
+using LogStatus = LogReaderNET.Enums.LogStatus;
 using System.Linq;
-using GALTETOR.Common.Enums;
+using static GALTETOR.Common.Enums;
 
 namespace GALTETOR.Generic
 {
@@ -13,8 +13,8 @@ namespace GALTETOR.Generic
 
             try
             {
-                log.Status = LogStatus.Reading;
-                LogStatuses[log.LogType] = LogStatus.Reading;
+                log.Status = LogStatus.OnProgress;
+                LogStatuses[log.LogType] = LogStatus.OnProgress;
 
                 bool jump = false;
                 int _sameRecordCounter = 0;
@@ -153,8 +153,8 @@ namespace GALTETOR.Generic
             catch (Exception ex) { Console.WriteLine(GetType().FullName + "." + System.Reflection.MethodInfo.GetCurrentMethod().Name + "() - ex: " + ex.Message); }
             finally
             {
-                log.Status = LogStatus.Completed;
-                LogStatuses[log.LogType] = LogStatus.Completed;
+                log.Status = LogStatus.Stopped;
+                LogStatuses[log.LogType] = LogStatus.Stopped;
 
                 Console.WriteLine(log.LogType + " stopped");
             }

@@ -4,8 +4,7 @@ using System.Reflection;
 using ModbusFT;
 using GALTETOR.Common;
 using GALTETOR.Entities;
-using GALTETOR.Common.Enums;
-using GALTETOR.Common.Dats;
+using static GALTETOR.Common.Enums;
 
 namespace GALTETOR.Generic
 {

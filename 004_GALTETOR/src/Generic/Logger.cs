@@ -9,10 +9,10 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using LogReaderNET;
-using LogReaderNET.Enums;
+using LogStatus = LogReaderNET.Enums.LogStatus;
 using ModbusFT;
 using GALTETOR.Common;
-using GALTETOR.Common.Enums;
+using static GALTETOR.Common.Enums;
 using GALTETOR.Entities;
 using SQLiteDB;
 using SQLiteDB.Common;
@@ -29,7 +29,7 @@ namespace GALTETOR.Generic
         internal DeviceInfo DeviceInformation { get { return deviceInformation ?? (deviceInformation = new DeviceInfo(modbus)); } set { deviceInformation = value; } }
         internal RecordSettings RecordSetting { get { return recordSetting ?? (recordSetting = new RecordSettings(modbus)); } set { recordSetting = value; } }
         internal NetworkSettings NetworkSetting { get { return networkSetting ?? (networkSetting = new NetworkSettings(modbus)); } set { networkSetting = value; } }
-        public Dictionary<LogType, List<object>> Results = new Dictionary<LogType, List<object>>();
+        public Dictionary<LogType, List<dynamic>> Results = new Dictionary<LogType, List<dynamic>>();
 
         private int DeviceID;
         private Base modbus;
@@ -145,7 +145,7 @@ namespace GALTETOR.Generic
 
                         if (queuedLog.LogType == LogType.PowerRecord)
                         {
-                            ReadPowerRecordsNewVersion(queuedLog);
+                            ReadPowerRecords(queuedLog);
                         }
                         else
                         {
@@ -196,6 +196,24 @@ namespace GALTETOR.Generic
                 else Results.Add(logType, new List<object>());
 
                 Console.WriteLine("Record List Initialized..");
+                retValue = true;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
+            }
+            return retValue;
+        }
+
+        private bool AddRecord2List(LogType logType, object record)
+        {
+            var retValue = false;
+            try
+            {
+                if (!Results.ContainsKey(logType))
+                    Results.Add(logType, new List<object>());
+                Results[logType].Add(record);
+
                 retValue = true;
             }
             catch (Exception ex)
@@ -259,7 +277,7 @@ namespace GALTETOR.Generic
                 foreach (var logType in logTypes)
                 {
                     _logQ.Enqueue(new QueuedLog(logType, startDate, endDate));
-                    LogStatuses[logType] = LogStatus.Idle;
+                    LogStatuses[logType] = LogStatus.InQueue;
                 }
             }
             catch (Exception ex)
@@ -278,7 +296,7 @@ namespace GALTETOR.Generic
                     deletedItems.Enqueue(qItem);
                 }
 
-                if (LogStatuses.Any() && LogStatuses.ContainsKey(logType) && LogStatuses[logType] == LogStatus.Busy)
+                if (LogStatuses.Any() && LogStatuses.ContainsKey(logType) && LogStatuses[logType] == LogStatus.OnProgress)
                     _abortFlag = true;
 
                 foreach (var itm in deletedItems.ToList())

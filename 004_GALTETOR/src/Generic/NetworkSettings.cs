@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using ModbusFT.Common;
-using GALTETOR.Common.Enums;
+using static GALTETOR.Common.Enums;
 using ModbusFT;
 
 namespace GALTETOR.Generic

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
-using LogReaderNET.Enums;
-using GALTETOR.Common.Enums;
+using LogStatus = LogReaderNET.Enums.LogStatus;
+using static GALTETOR.Common.Enums;
 
 namespace GALTETOR.Generic
 {
@@ -40,7 +40,7 @@ namespace GALTETOR.Generic
             LogType = logType;
             StartDate = startDate;
             EndDate = endDate;
-            Status = LogStatus.Waiting;
+            Status = LogStatus.InQueue;
         }
 
         #endregion

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using LogReaderNET.Enums;
+using static LogReaderNET.Enums;
 using LogReaderNET.Generic;
 using LogReaderNET.Interfaces;
 using SQLiteDB.Entities;
@@ -48,25 +48,25 @@ namespace GALTETOR.Model
                         ? null
                         : new List<RecordSetting>
                               {
-                                  new RecordSetting(LogType.EventRecord, _device.RecordSettings.EventEnable),
+                                  new RecordSetting(LogType.GALTETOR_EventRecord, _device.RecordSettings.EventEnable, TimeSpan.Zero),
                                   new RecordSetting(
-                                      LogType.ProfileRecord,
+                                      LogType.GALTETOR_ProfileRecord,
                                       _device.RecordSettings.ProfileEnable,
                                       _device.RecordSettings.ProfileRecordTime),
                                   new RecordSetting(
-                                      LogType.CurrentRecord,
+                                      LogType.GALTETOR_CurrentRecord,
                                       _device.RecordSettings.CurrentEnable,
                                       _device.RecordSettings.CurrentRecordTime),
                                   new RecordSetting(
-                                      LogType.VoltageRecord,
+                                      LogType.GALTETOR_VoltageRecord,
                                       _device.RecordSettings.VoltageEnable,
                                       _device.RecordSettings.VoltageRecordTime),
                                   new RecordSetting(
-                                      LogType.PowerRecord,
+                                      LogType.GALTETOR_PowerRecord,
                                       _device.RecordSettings.PowerEnable,
                                       _device.RecordSettings.PowerRecordTime),
                                   new RecordSetting(
-                                      LogType.THDRecord,
+                                      LogType.GALTETOR_THDRecord,
                                       _device.RecordSettings.ThdEnable,
                                       _device.RecordSettings.ThdRecordTime)
                               };
@@ -89,17 +89,17 @@ namespace GALTETOR.Model
             {
                 case LogType.DefaultChart:
                     return Common.Enums.LogType.DefaultChart;
-                case LogType.VoltageRecord:
+                case LogType.GALTETOR_VoltageRecord:
                     return Common.Enums.LogType.VoltageRecord;
-                case LogType.PowerRecord:
+                case LogType.GALTETOR_PowerRecord:
                     return Common.Enums.LogType.PowerRecord;
-                case LogType.CurrentRecord:
+                case LogType.GALTETOR_CurrentRecord:
                     return Common.Enums.LogType.CurrentRecord;
-                case LogType.THDRecord:
+                case LogType.GALTETOR_THDRecord:
                     return Common.Enums.LogType.THDRecord;
-                case LogType.ProfileRecord:
+                case LogType.GALTETOR_ProfileRecord:
                     return Common.Enums.LogType.ProfileRecord;
-                case LogType.EventRecord:
+                case LogType.GALTETOR_EventRecord:
                     return Common.Enums.LogType.EventRecord;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -111,17 +111,17 @@ namespace GALTETOR.Model
             switch (logType)
             {
                 case Common.Enums.LogType.VoltageRecord:
-                    return LogType.VoltageRecord;
+                    return LogType.GALTETOR_VoltageRecord;
                 case Common.Enums.LogType.PowerRecord:
-                    return LogType.PowerRecord;
+                    return LogType.GALTETOR_PowerRecord;
                 case Common.Enums.LogType.CurrentRecord:
-                    return LogType.CurrentRecord;
+                    return LogType.GALTETOR_CurrentRecord;
                 case Common.Enums.LogType.THDRecord:
-                    return LogType.THDRecord;
+                    return LogType.GALTETOR_THDRecord;
                 case Common.Enums.LogType.ProfileRecord:
-                    return LogType.ProfileRecord;
+                    return LogType.GALTETOR_ProfileRecord;
                 case Common.Enums.LogType.EventRecord:
-                    return LogType.EventRecord;
+                    return LogType.GALTETOR_EventRecord;
                 case Common.Enums.LogType.DefaultChart:
                     return LogType.DefaultChart;
                 default:
@@ -177,9 +177,9 @@ namespace GALTETOR.Model
                     retVal.Add(new ReportCheckBox
                                                   {
                                                       Tag = item.LogType,
-                                                      IsChecked = item.LogType == LogType.EventRecord,
+                                                      IsChecked = item.LogType == LogType.GALTETOR_EventRecord,
                                                       IsEnabled = item.IsEnable,
-                                                      IsHitTestVisible = item.LogType != LogType.EventRecord
+                                                      IsHitTestVisible = item.LogType != LogType.GALTETOR_EventRecord
                                                   });
                 }
             }
@@ -193,7 +193,7 @@ namespace GALTETOR.Model
 
         public List<object> GetRecords(object logType)
         {
-            return _device.GetRecords((dynamic)logType);
+            return _device.GetRecords(LogTypeConverter((LogType)logType));
         }
 
         public void FinishHim()
