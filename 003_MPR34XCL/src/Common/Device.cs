@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using global::MPR34X_CL.Generic;
-using LogReaderNET.Enums;
+using static LogReaderNET.Enums;
 using LOG = global::MPR34X_CL.Generic;
 using NLog;
 using SQLiteDB.Common;
@@ -36,11 +36,11 @@ namespace MPR34X_CL.Common
                 {
                     if (string.IsNullOrEmpty(this._entityItem.HostIP))
                     {
-                        return ConnectionType.COM;
+                        return ConnectionType.Serial;
                     }
-                    return ConnectionType.TCP;
+                    return ConnectionType.TcpIp;
                 }
-                return ConnectionType.TCP;
+                return ConnectionType.TcpIp;
             }
         }
 
@@ -60,7 +60,7 @@ namespace MPR34X_CL.Common
                 {
                     // Nullable .Value throws when the entry lacks the port or serial settings for
                     // its connection type.
-                    return this.log = this.ConnectionType == ConnectionType.TCP ? (IDeviceLogger)new LOG.Logger(this._entityItem.ID, this._entityItem.Nad, this._entityItem.HostIP, this._entityItem.TcpPort.Value) : new LOG.Logger(this._entityItem.ID, this._entityItem.Nad, this._entityItem.ComPort.Value, this._entityItem.BaudRate.Value, this._entityItem.DataBits.Value, this._entityItem.StopBit.Value, this._entityItem.Parity.Value);
+                    return this.log = this.ConnectionType == ConnectionType.TcpIp ? (IDeviceLogger)new LOG.Logger(this._entityItem.ID, this._entityItem.Nad, this._entityItem.HostIP, this._entityItem.TcpPort.Value) : new LOG.Logger(this._entityItem.ID, this._entityItem.Nad, this._entityItem.ComPort.Value, this._entityItem.BaudRate.Value, this._entityItem.DataBits.Value, this._entityItem.StopBit.Value, this._entityItem.Parity.Value);
                 }
                 return null;
             }

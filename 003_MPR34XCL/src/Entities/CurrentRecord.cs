@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using MPR34X_CL.Common.Enums;
+using static MPR34X_CL.Common.Enums;
 using SQLiteDB;
 using ModbusFT.Common;
 using System.Data.SQLite;
@@ -25,7 +25,7 @@ namespace MPR34X_CL.Entities
             // then 12 current values, then the record index. There is no try/catch, so a short
             // buffer throws out of the constructor.
             this.SerialNumber = serialNumber;
-            using (var dec = new Decoder())
+            using (var dec = new ModbusFT.Common.Decoder())
             {
                 // Two registers form a Unix timestamp, which Decoder converts to DateTime.
                 this.END_TIME = dec.UnixTimeStampToDateTime(dec.TwoUShortToUInt(buf[0], buf[1]));

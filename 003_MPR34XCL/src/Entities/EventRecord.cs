@@ -2,13 +2,11 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Text;
-using LogReaderNET.Common.Helpers;
-using MPR34X_CL.Common.Enums;
-using MPR34X_CL.Common.Helper.Table;
+using static MPR34X_CL.Common.Enums;
 using SQLiteDB;
 using ModbusFT.Common;
 using System.Collections.Generic;
-using MPR34X_CL.Common.Helper;
+using static MPR34X_CL.Common.Helper;
 using System.Data.SQLite;
 using NLog;
 
@@ -34,7 +32,7 @@ namespace MPR34X_CL.Entities
             try
             {
                 this.SerialNumber = serialNumber;
-                using (var dec = new Decoder())
+                using (var dec = new ModbusFT.Common.Decoder())
                 {
                     this.START_TIME = dec.UnixTimeStampToDateTime(dec.TwoUShortToUInt(buf[0], buf[1]));
                     this.END_TIME = dec.UnixTimeStampToDateTime(dec.TwoUShortToUInt(buf[2], buf[3]));

@@ -11,7 +11,7 @@ namespace MPR34X_CL.Generic
     /// </summary>
     public class DeviceInfo : IDisposable, IDeviceInfo
     {
-        private static Logger logger = LogManager.GetCurrentClassLogger();
+        private static NLog.Logger logger = LogManager.GetCurrentClassLogger();
 
         private bool _isDisposed;
 

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using MPR34X_CL;
 using MPR34X_CL.Common;
 
-using Modbus.Data;
-using Modbus.Device;
 using System.Net.Sockets;
-using LogReaderNET.Records;
-using LogReaderNET.Enums;
+using static LogReaderNET.Enums;
 
 namespace MPR34X_CL.Generic
 {

@@ -1,8 +1,7 @@
 using System;
 using NLog;
 using LogReaderNET;
-using MPR34X_CL.Common.Enums;
-using MPR34X_CL.Common.Constants;
+using static MPR34X_CL.Common.Enums;
 
 namespace MPR34X_CL.Generic
 {
@@ -11,19 +10,19 @@ namespace MPR34X_CL.Generic
         #region GetLogRecordsFromDevice
         private void GetLogRecordsFromDevice(LogType logType, DateTime start, DateTime end)
         {
-            rIndex = ApproximateLog(logType, end);
+            rIndex = ApproximateLog(logType, end, -1, -1);
 
             if (rIndex >= 0)
             {
                 SetRecordIndex(logType, rIndex);
 
-                dynamic rec = GetRecordFromDevice(logType);
+                dynamic rec = GetRecordFromDevice(logType, false);
 
                 AddRecord2List(logType, rec);
 
-                while (true)
+                while (!_abortFlag)
                 {
-                    rec = GetRecordFromDevice(logType);
+                    rec = GetRecordFromDevice(logType, false);
 
                     if (rec == null) continue;
 

@@ -1,9 +1,7 @@
 using LogReaderNET;
-using MPR34X_CL.Common.Enums;
-using MPR34X_CL.Base;
+using static MPR34X_CL.Common.Enums;
 using System;
 using MPR34X_CL.Common;
-using MPR34X_CL.Common.Arguments;
 
 namespace MPR34X_CL.Generic
 {

@@ -1,9 +1,9 @@
 using System;
 using System.Data.SQLite;
 using LogReaderNET;
-using LogReaderNET.Enums;
+using LogStatus = LogReaderNET.Enums.LogStatus;
 using MPR34X_CL.Common;
-using MPR34X_CL.Common.Enums;
+using static MPR34X_CL.Common.Enums;
 
 namespace MPR34X_CL.Generic
 {
@@ -13,8 +13,8 @@ namespace MPR34X_CL.Generic
         {
             try
             {
-                log.Status = LogStatus.Read;
-                LogStatuses[log.LogType] = LogStatus.Read;
+                log.Status = LogStatus.OnProgress;
+                LogStatuses[log.LogType] = LogStatus.OnProgress;
 
                 ResetList(log.LogType);
 
@@ -64,8 +64,8 @@ namespace MPR34X_CL.Generic
             }
             finally
             {
-                log.Status = LogStatus.Done;
-                LogStatuses[log.LogType] = LogStatus.Done;
+                log.Status = LogStatus.Stopped;
+                LogStatuses[log.LogType] = LogStatus.Stopped;
                 logger.Info(log.LogType + " stopped");
                 Console.WriteLine(log.LogType + " stopped");
             }

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using ModbusFT;
-using LogReaderNET.Enums;
+using static LogReaderNET.Enums;
 using NLog;
 using System.Linq;
 using SQLiteDB.Entities;
@@ -57,7 +57,7 @@ namespace MPR34X_CL.Generic
             try
             {
                 DeviceID = deviceID;
-                connType = ConnectionType.TCP;
+                connType = ConnectionType.TcpIp;
 
                 _nad = nad;
                 _hostIp = hostIP;
@@ -79,7 +79,7 @@ namespace MPR34X_CL.Generic
             try
             {
                 DeviceID = deviceID;
-                connType = ConnectionType.SERIAL;
+                connType = ConnectionType.Serial;
 
                 _nad = nad;
                 _comPort = comPort;
@@ -146,7 +146,7 @@ namespace MPR34X_CL.Generic
             {
                 switch (connType)
                 {
-                    case ConnectionType.TCP:
+                    case ConnectionType.TcpIp:
                         _handle = Modbus.CreateTcpProtocol();
                         if (_handle != IntPtr.Zero)
                         {
@@ -165,7 +165,7 @@ namespace MPR34X_CL.Generic
                             }
                         }
                         break;
-                    case ConnectionType.SERIAL:
+                    case ConnectionType.Serial:
                         _handle = Modbus.CreateRtuProtocol();
                         if (_handle != IntPtr.Zero)
                         {

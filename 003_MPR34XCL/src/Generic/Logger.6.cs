@@ -1,7 +1,7 @@
 namespace MPR34X_CL.Generic
 {
-    using LogReaderNET.Enums;
-    using MPR34X_CL.Common.Enums;
+    using LogStatus = LogReaderNET.Enums.LogStatus;
+    using static MPR34X_CL.Common.Enums;
     using MPR34X_CL.Entities;
     using NLog;
     using SQLiteDB.Common;
@@ -98,7 +98,7 @@ namespace MPR34X_CL.Generic
                 foreach (LogType lt in logTypes)
                 {
                     _logQ.Enqueue(new QueuedLog(lt, startDate, endDate));
-                    this.LogStatuses[lt] = LogStatus.None;
+                    this.LogStatuses[lt] = LogStatus.InQueue;
                 }
             }
             catch (Exception ex)
@@ -127,7 +127,7 @@ namespace MPR34X_CL.Generic
                     }
                 }
 
-                if (this.LogStatuses.Any() && this.LogStatuses.ContainsKey(logType) && this.LogStatuses[logType] == LogStatus.Busy)
+                if (this.LogStatuses.Any() && this.LogStatuses.ContainsKey(logType) && this.LogStatuses[logType] == LogStatus.OnProgress)
                 {
                     _abortFlag = true;
                 }

@@ -2,10 +2,9 @@
 
 using System;
 
-using LogReaderNET.Classes;
-using LogReaderNET.Enums;
+using LogStatus = LogReaderNET.Enums.LogStatus;
 using MPR34X_CL.Generic;
-using MPR34X_CL.Common.Enums;
+using static MPR34X_CL.Common.Enums;
 
 using System.Reflection;
 
@@ -20,8 +19,8 @@ namespace MPR34X_CL.Generic
         {
             try
             {
-                log.Status = LogStatus.Reading;
-                LogStatuses[log.LogType] = LogStatus.Reading;
+                log.Status = LogStatus.OnProgress;
+                LogStatuses[log.LogType] = LogStatus.OnProgress;
                
 
                 ResetList(log.LogType);
@@ -78,8 +77,8 @@ namespace MPR34X_CL.Generic
             }
             finally
             {
-                log.Status = LogStatus.Standby;
-                LogStatuses[log.LogType] = LogStatus.Standby;
+                log.Status = LogStatus.Stopped;
+                LogStatuses[log.LogType] = LogStatus.Stopped;
                 logger.Info(log.LogType + " stopped");
                 Console.WriteLine(log.LogType + " stopped");
             }

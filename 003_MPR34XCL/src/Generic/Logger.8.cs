@@ -5,7 +5,7 @@ using ModbusFT;
 using NLog;
 using MPR34X_CL.Common;
 using MPR34X_CL.Entities;
-using MPR34X_CL.Common.Enums;
+using static MPR34X_CL.Common.Enums;
 
 namespace MPR34X_CL.Generic
 {

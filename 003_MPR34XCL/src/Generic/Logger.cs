@@ -1,15 +1,11 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using ConfigDictionary;
 using LogReaderNET;
-using LogReaderNET.Enums;
-using DataAccessLayer.Objects;
-using SQLiteDBAccess;
+using LogStatus = LogReaderNET.Enums.LogStatus;
 using ModbusFT;
 using MPR34X_CL.Common;
-using MPR34X_CL.Common.Consts;
-using MPR34X_CL.Common.Enums;
+using static MPR34X_CL.Common.Enums;
 using NLog;
 
 namespace MPR34X_CL.Generic
@@ -48,8 +44,8 @@ namespace MPR34X_CL.Generic
             try
             {
                 int index = 0x186A0;
-                log.Status = LogStatus.INPROGROSS;
-                LogStatuses[log.LogType] = LogStatus.INPROGROSS;
+                log.Status = LogStatus.OnProgress;
+                LogStatuses[log.LogType] = LogStatus.OnProgress;
                 ResetList(log.LogType);
                 ResetRecordIndexes();
 
@@ -123,8 +119,8 @@ namespace MPR34X_CL.Generic
             }
             finally
             {
-                log.Status = LogStatus.COMPLETED;
-                LogStatuses[log.LogType] = LogStatus.COMPLETED;
+                log.Status = LogStatus.Stopped;
+                LogStatuses[log.LogType] = LogStatus.Stopped;
 
                 logger.Info($"{log.LogType} stopped");
                 Console.WriteLine($"{log.LogType} stopped");

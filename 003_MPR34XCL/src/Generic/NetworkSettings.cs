@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using ModbusFT.Common;
-using MPR34X_CL.Common.Enums;
+using static MPR34X_CL.Common.Enums;
 
 namespace MPR34X_CL.Generic
 {
@@ -22,7 +22,7 @@ namespace MPR34X_CL.Generic
             // and Swell values read 0 rather than NaN.
             try
             {
-                using (var dec = new Decoder())
+                using (var dec = new ModbusFT.Common.Decoder())
                 {
                     // Expected layout is registers 0-17 in the order assigned below. Enum casts do
                     // not validate, so an unknown register value becomes an unnamed enum value

@@ -1,6 +1,6 @@
 using System;
-using MPR34X_CL.Common.Enums;
-using LogReaderNET.Enums;
+using static MPR34X_CL.Common.Enums;
+using LogStatus = LogReaderNET.Enums.LogStatus;
 
 namespace MPR34X_CL.Generic
 {
@@ -19,9 +19,9 @@ namespace MPR34X_CL.Generic
             this.LogType = logType;
             this.StartDate = startDate;
             this.EndDate = endDate;
-            // Every new entry starts as NotLogged. Status is changed only through the internal
+            // Every new entry starts as InQueue. Status is changed only through the internal
             // setter.
-            this.Status = LogStatus.NotLogged;
+            this.Status = LogStatus.InQueue;
         }
         #endregion
 

@@ -1,6 +1,5 @@
 using System;
-using LogReaderNET.Common.Helpers;
-using MPR34X_CL.Common.Enums;
+using static MPR34X_CL.Common.Enums;
 using ModbusFT.Common;
 
 namespace MPR34X_CL.Generic

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using LogReaderNET.Enums;
+using static LogReaderNET.Enums;
 using LogReaderNET.Generic;
 using LogReaderNET.Interfaces;
 using MPR34X_CL.Common;
@@ -50,13 +50,13 @@ namespace MPR34X_CL.Model
                     if (_device == null) return null;
                     return new List<RecordSetting>()
                         {
-                            new RecordSetting(LogType.EventRecord, _device.RecordSettings.EventEnable, TimeSpan.Zero),
-                            new RecordSetting(LogType.ProfileRecord, _device.RecordSettings.ProfileEnable, _device.RecordSettings.ProfileRecordTime),
-                            new RecordSetting(LogType.CurrentRecord, _device.RecordSettings.CurrentEnable, _device.RecordSettings.CurrentRecordTime),
-                            new RecordSetting(LogType.VoltageRecord, _device.RecordSettings.VoltageEnable, _device.RecordSettings.VoltageRecordTime),
-                            new RecordSetting(LogType.PowerRecord, _device.RecordSettings.PowerEnable, _device.RecordSettings.PowerRecordTime),
-                            new RecordSetting(LogType.THDRecord, _device.RecordSettings.ThdEnable, _device.RecordSettings.ThdRecordTime),
-                            new RecordSetting(LogType.TemperatureRecord, _device.RecordSettings.TemperatureEnable, _device.RecordSettings.TemperatureRecordTime),
+                            new RecordSetting(LogType.MPR_EventRecord, _device.RecordSettings.EventEnable, TimeSpan.Zero),
+                            new RecordSetting(LogType.MPR_ProfileRecord, _device.RecordSettings.ProfileEnable, _device.RecordSettings.ProfileRecordTime),
+                            new RecordSetting(LogType.MPR_CurrentRecord, _device.RecordSettings.CurrentEnable, _device.RecordSettings.CurrentRecordTime),
+                            new RecordSetting(LogType.MPR_VoltageRecord, _device.RecordSettings.VoltageEnable, _device.RecordSettings.VoltageRecordTime),
+                            new RecordSetting(LogType.MPR_PowerRecord, _device.RecordSettings.PowerEnable, _device.RecordSettings.PowerRecordTime),
+                            new RecordSetting(LogType.MPR_THDRecord, _device.RecordSettings.ThdEnable, _device.RecordSettings.ThdRecordTime),
+                            new RecordSetting(LogType.MPR_TemperatureRecord, _device.RecordSettings.TemperatureEnable, _device.RecordSettings.TemperatureRecordTime),
                         };
                 }
                 catch (Exception ex)
@@ -78,19 +78,19 @@ namespace MPR34X_CL.Model
             {
                 case LogReaderNET.Enums.LogType.DefaultChart:
                     return MPR34X_CL.Common.Enums.LogType.DefaultChart;
-                case LogReaderNET.Enums.LogType.VoltageRecord:
+                case LogReaderNET.Enums.LogType.MPR_VoltageRecord:
                     return MPR34X_CL.Common.Enums.LogType.VoltageRecord;
-                case LogReaderNET.Enums.LogType.PowerRecord:
+                case LogReaderNET.Enums.LogType.MPR_PowerRecord:
                     return MPR34X_CL.Common.Enums.LogType.PowerRecord;
-                case LogReaderNET.Enums.LogType.CurrentRecord:
+                case LogReaderNET.Enums.LogType.MPR_CurrentRecord:
                     return MPR34X_CL.Common.Enums.LogType.CurrentRecord;
-                case LogReaderNET.Enums.LogType.THDRecord:
+                case LogReaderNET.Enums.LogType.MPR_THDRecord:
                     return MPR34X_CL.Common.Enums.LogType.THDRecord;
-                case LogReaderNET.Enums.LogType.ProfileRecord:
+                case LogReaderNET.Enums.LogType.MPR_ProfileRecord:
                     return MPR34X_CL.Common.Enums.LogType.ProfileRecord;
-                case LogReaderNET.Enums.LogType.EventRecord:
+                case LogReaderNET.Enums.LogType.MPR_EventRecord:
                     return MPR34X_CL.Common.Enums.LogType.EventRecord;
-                case LogReaderNET.Enums.LogType.TemperatureRecord:
+                case LogReaderNET.Enums.LogType.MPR_TemperatureRecord:
                     return MPR34X_CL.Common.Enums.LogType.TemperatureRecord;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -104,19 +104,19 @@ namespace MPR34X_CL.Model
                 case MPR34X_CL.Common.Enums.LogType.DefaultChart:
                     return LogReaderNET.Enums.LogType.DefaultChart;
                 case MPR34X_CL.Common.Enums.LogType.VoltageRecord:
-                    return LogReaderNET.Enums.LogType.VoltageRecord;
+                    return LogReaderNET.Enums.LogType.MPR_VoltageRecord;
                 case MPR34X_CL.Common.Enums.LogType.PowerRecord:
-                    return LogReaderNET.Enums.LogType.PowerRecord;
+                    return LogReaderNET.Enums.LogType.MPR_PowerRecord;
                 case MPR34X_CL.Common.Enums.LogType.CurrentRecord:
-                    return LogReaderNET.Enums.LogType.CurrentRecord;
+                    return LogReaderNET.Enums.LogType.MPR_CurrentRecord;
                 case MPR34X_CL.Common.Enums.LogType.THDRecord:
-                    return LogReaderNET.Enums.LogType.THDRecord;
+                    return LogReaderNET.Enums.LogType.MPR_THDRecord;
                 case MPR34X_CL.Common.Enums.LogType.ProfileRecord:
-                    return LogReaderNET.Enums.LogType.ProfileRecord;
+                    return LogReaderNET.Enums.LogType.MPR_ProfileRecord;
                 case MPR34X_CL.Common.Enums.LogType.EventRecord:
-                    return LogReaderNET.Enums.LogType.EventRecord;
+                    return LogReaderNET.Enums.LogType.MPR_EventRecord;
                 case MPR34X_CL.Common.Enums.LogType.TemperatureRecord:
-                    return LogReaderNET.Enums.LogType.TemperatureRecord;
+                    return LogReaderNET.Enums.LogType.MPR_TemperatureRecord;
                 default:
                     throw new ArgumentOutOfRangeException("logType");
             }
@@ -163,9 +163,9 @@ namespace MPR34X_CL.Model
                 reportCheckBoxs.Add(new ReportCheckBox()
                 {
                     Tag = recordSetting.LogType,
-                    IsChecked = recordSetting.LogType == LogReaderNET.Enums.LogType.EventRecord,
+                    IsChecked = recordSetting.LogType == LogReaderNET.Enums.LogType.MPR_EventRecord,
                     IsEnabled = recordSetting.IsEnable,
-                    IsHitTestVisible = !(recordSetting.LogType == LogReaderNET.Enums.LogType.EventRecord)
+                    IsHitTestVisible = !(recordSetting.LogType == LogReaderNET.Enums.LogType.MPR_EventRecord)
                 });
             }
             return reportCheckBoxs;
@@ -173,7 +173,7 @@ namespace MPR34X_CL.Model
 
         public List<dynamic> GetRecords(dynamic logType)
         {
-            return _device.GetRecords(logType);
+            return _device.GetRecords(LogTypeConverter((LogReaderNET.Enums.LogType)logType));
         }
 
         public void FinishHim()
