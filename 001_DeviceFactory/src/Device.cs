@@ -1,4 +1,4 @@
-using LogReaderNET.Enums;
+using static LogReaderNET.Enums;
 using LogReaderNET.Generic;
 using LogReaderNET.Interfaces;
 using MPR34X_CL.Generic;
@@ -32,7 +32,7 @@ namespace DeviceFactory
         {
             // Stores the network settings under this name before any driver is probed. The serial
             // fields are cleared so only one connection type is kept.
-            using (var d = new SQLiteDB.Entities.Device())
+            using (var d = new SQLiteDB.Entities.Device(name))
             {
                 d.Name = name;
                 d.Nad = nad;
@@ -52,7 +52,7 @@ namespace DeviceFactory
         public Device(String name, ushort nad, ushort comPort, uint baudRate, ushort dataBits, ushort stopBit, ushort parity)
         {
             // Stores the serial settings before probing. The network fields are cleared.
-            using (var d = new SQLiteDB.Entities.Device())
+            using (var d = new SQLiteDB.Entities.Device(name))
             {
                 d.Name = name;
                 d.Nad = nad;
