@@ -127,7 +127,7 @@ namespace LogReader.Tests.DeviceFactory
                 Assert.Equal(ends.OrderBy(q => q), ends);
                 Assert.Equal(End, ends.Last());
                 Assert.InRange(ends.Count, 4, 5);
-                Assert.InRange(((List<dynamic>)device.GetRecords(events)).Count, 4, 5);
+                Assert.InRange(device.GetRecords(events).Count, 4, 5);
             }
         }
 
