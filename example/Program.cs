@@ -35,7 +35,7 @@ internal static class Program
                            ushort.Parse(args[5]), ushort.Parse(args[6]), ushort.Parse(args[7]))
                        : new DeviceFactory.Device(args[1]))
         {
-            if (device.DeviceInfo == null)
+            if (device.DeviceInfo == null || string.IsNullOrEmpty(device.DeviceInfo.DeviceId))
             {
                 Console.Error.WriteLine("No meter answered as " + args[1]);
                 return 1;

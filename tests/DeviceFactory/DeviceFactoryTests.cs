@@ -85,6 +85,17 @@ namespace LogReader.Tests.DeviceFactory
         }
 
         [Fact]
+        public void NameThatIsNotStoredHasNoDeviceInfoAndDisposes()
+        {
+            using (new TestDb())
+            {
+                var device = new global::DeviceFactory.Device("Nobody");
+                Assert.Null(device.DeviceInfo);
+                device.Dispose();
+            }
+        }
+
+        [Fact]
         public void RegisteringANameAgainStoresAndUsesTheNewSettings()
         {
             using (new TestDb())

@@ -280,7 +280,8 @@ namespace GALTETOR.Common
 
         public void Dispose()
         {
-            if (Log != null)
+            // The cached field: a logger that was never built has nothing to abort or dispose.
+            if (log != null)
             {
                 // Running operations are aborted before the logger itself is disposed.
                 Log.AbortOperations();
