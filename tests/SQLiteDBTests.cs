@@ -48,6 +48,10 @@ namespace LogReader.Tests
                 var d = new Device { Name = "Port1", Nad = 3, HostIP = "127.0.0.1", TcpPort = 502 };
                 Assert.True(d.Save());
                 Assert.True(d.ID > 0);
+                // A new name that differs in case and holds _ gets a row and an ID of its own.
+                var other = new Device { Name = "PORT_", Nad = 4 };
+                Assert.True(other.Save());
+                Assert.True(other.Delete());
 
                 var byName = new Device("Port1");
                 Assert.Equal(d.ID, byName.ID);
@@ -117,6 +121,10 @@ namespace LogReader.Tests
                 Assert.Equal(new[] { t0.AddMinutes(30), t0.AddMinutes(45) }, rows.Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToDateTime(r["END_TIME"])));
                 Assert.Null(dbc.GetValues("111", "NoSuchRecords", t0, t0.AddDays(1)));
 
+                // The serial number is matched exactly: _ is no wildcard.
+                AddVoltage("VoltageRecords", "1_1", t0);
+                Assert.True(dbc.DeleteDeviceData("1_1"));
+                Assert.Equal(new[] { "111", "222" }, dbc.GetSerialNumbers());
                 Assert.True(dbc.DeleteDeviceData("111"));
                 Assert.Equal(new[] { "222" }, dbc.GetSerialNumbers());
                 Assert.True(dbc.DeleteDeviceData("222"));

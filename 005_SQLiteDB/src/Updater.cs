@@ -34,8 +34,8 @@ namespace SQLiteDB
         }
         
         /// <summary>
-        /// Returns false on every path, both after a normal check and after an exception. Callers
-        /// can learn the outcome only from the console output and the stored version.
+        /// Returns true after a normal check, and false when the check or an update step failed;
+        /// the error is written to the console.
         /// </summary>
         public Boolean CheckUpdate()
         {
@@ -60,9 +60,10 @@ namespace SQLiteDB
                     switch (dbv)
                     {
                         case "1":
-                            // The step's result is not examined. A failed step leaves the version
-                            // at "1", so it is tried again on the next check.
-                            v1to1_1_Updater();
+                            // A failed step leaves the version at "1", so it is tried again on
+                            // the next check.
+                            if (!v1to1_1_Updater())
+                                return false;
                             break;
                         default:
                             Console.WriteLine("No Update found...");
@@ -71,9 +72,9 @@ namespace SQLiteDB
                 }
                 Console.WriteLine("DB Update check finished...");
             }
-            catch (Exception){return false;}
+            catch (Exception ex) { Console.WriteLine("ex: " + ex.Message); return false; }
 
-            return false;
+            return true;
         }
         
         /// <summary>
@@ -136,7 +137,7 @@ namespace SQLiteDB
                 }
                 Console.WriteLine("DB v1.1 update finished successfully");
             }
-            catch (Exception){return false;}
+            catch (Exception ex) { Console.WriteLine("ex: " + ex.Message); return false; }
             return true;
         }
 

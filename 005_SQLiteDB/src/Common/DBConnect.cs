@@ -26,9 +26,8 @@ namespace SQLiteDB.Common
                 {
                     var devices = db.GetDataTable("select * from Devices");
                     // Each device is read again by ID with its own connection, so there is one
-                    // extra query per row. A row that fails to load still appears as a Device with
-                    // default fields.
-                    retVal.AddRange(devices.Rows.Cast<DataRow>().Select(item => new Device(Convert.ToInt32(item["ID"]))));
+                    // extra query per row. A row that fails to load (ID still 0) is left out.
+                    retVal.AddRange(devices.Rows.Cast<DataRow>().Select(item => new Device(Convert.ToInt32(item["ID"]))).Where(q => q.ID > 0));
                 }
             }
             catch (Exception ex)
@@ -48,9 +47,9 @@ namespace SQLiteDB.Common
                 using (var db = new SQLiteDatabase())
                 {
                     var devices = db.GetDataTable("select * from ConfigParameters");
-                    // As with devices, each entry is read again by ID. Failed reads become entries
-                    // with ID 0.
-                    retVal.AddRange(devices.Rows.Cast<DataRow>().Select(item => new ConfigParameter(Convert.ToInt32(item["ID"]))));
+                    // As with devices, each entry is read again by ID. Failed reads (ID still 0)
+                    // are left out.
+                    retVal.AddRange(devices.Rows.Cast<DataRow>().Select(item => new ConfigParameter(Convert.ToInt32(item["ID"]))).Where(q => q.ID > 0));
                 }
             }
             catch (Exception ex)
@@ -132,30 +131,31 @@ namespace SQLiteDB.Common
         /// <summary>
         /// Deleting the Devices row is not part of this. Each table uses its own connection with no
         /// transaction. DeleteDeviceDatabyTableName catches its own errors, so one failure doesn't
-        /// stop the rest, and this still returns true.
+        /// stop the rest, and this returns false when any table failed.
         /// </summary>
         public bool DeleteDeviceData(String serialNumber)
         {
             try
             {
-                DeleteDeviceDatabyTableName("VoltageRecords", serialNumber);
-                DeleteDeviceDatabyTableName("PowerRecords", serialNumber);
-                DeleteDeviceDatabyTableName("CurrentRecords", serialNumber);
-                DeleteDeviceDatabyTableName("THDRecords", serialNumber);
-                DeleteDeviceDatabyTableName("ProfileRecords", serialNumber);
-                DeleteDeviceDatabyTableName("EventRecords", serialNumber);
-                DeleteDeviceDatabyTableName("TemperatureRecords", serialNumber);
+                var isSuccess = true;
+                isSuccess &= DeleteDeviceDatabyTableName("VoltageRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("PowerRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("CurrentRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("THDRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("ProfileRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("EventRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("TemperatureRecords", serialNumber);
 
-                DeleteDeviceDatabyTableName("GALTETOR_VoltageRecords", serialNumber);
-                DeleteDeviceDatabyTableName("GALTETOR_PowerMINRecords", serialNumber);
-                DeleteDeviceDatabyTableName("GALTETOR_PowerAVGRecords", serialNumber);
-                DeleteDeviceDatabyTableName("GALTETOR_PowerMAXRecords", serialNumber);
-                DeleteDeviceDatabyTableName("GALTETOR_CurrentRecords", serialNumber);
-                DeleteDeviceDatabyTableName("GALTETOR_THDRecords", serialNumber);
-                DeleteDeviceDatabyTableName("GALTETOR_ProfileRecords", serialNumber);
-                DeleteDeviceDatabyTableName("GALTETOR_EventRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("GALTETOR_VoltageRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("GALTETOR_PowerMINRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("GALTETOR_PowerAVGRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("GALTETOR_PowerMAXRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("GALTETOR_CurrentRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("GALTETOR_THDRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("GALTETOR_ProfileRecords", serialNumber);
+                isSuccess &= DeleteDeviceDatabyTableName("GALTETOR_EventRecords", serialNumber);
 
-                return true;
+                return isSuccess;
             }
             catch (Exception ex)
             {
@@ -170,10 +170,10 @@ namespace SQLiteDB.Common
             {
                 using (var db = new SQLiteDatabase())
                 {
-                    // Null becomes an empty string, and each ' is doubled to fit inside the
-                    // literal, so AB'1 becomes 'AB''1'. With LIKE, % and _ match as wildcards and
-                    // ASCII case is ignored.
-                    db.Delete(tableName, "SerialNumber like '" + (serialNumber ?? String.Empty).Replace("'", "''") + "'");
+                    // Null becomes an empty string. The serial number is bound and matched
+                    // exactly, so only that meter's rows go.
+                    db.ExecuteNonQuery("delete from " + tableName + " where SerialNumber = @SerialNumber",
+                        new[] { new SQLiteParameter("@SerialNumber") { Value = serialNumber ?? String.Empty } });
                 }
                 return true;
             }
@@ -204,7 +204,7 @@ namespace SQLiteDB.Common
                     // The range is (startDate, endDate]. A record ending exactly at startDate is
                     // left out, and one ending exactly at endDate is kept. For example, the ranges
                     // 00:00–01:00 and 01:00–02:00 never return the same record.
-                    return db.GetDataTable("select * from " + tableName + " where SerialNumber like @SerialNumber and "
+                    return db.GetDataTable("select * from " + tableName + " where SerialNumber = @SerialNumber and "
                         + "END_TIME > @START_TIME and END_TIME <= @END_TIME", parameters);
                 }
             }

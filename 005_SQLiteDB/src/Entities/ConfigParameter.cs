@@ -110,11 +110,13 @@ namespace SQLiteDB.Entities
                         values.Add("ImageValue", ImageValue.SequenceEqual(new Byte[0]) ? null : ImageValue);
 
                     // ConfigKey is written only on insert, so an update never renames a key. ID is
-                    // not read back after an insert, so a second Save inserts again.
+                    // read back after an insert, so a second Save updates that row.
                     if (ID < 1)
                     {
                         values.Add("ConfigKey", ConfigKey);
                         db.Insert("ConfigParameters", values);
+                        ID = Convert.ToInt32(db.GetDataTable("select max(ID) from ConfigParameters where ConfigKey = @ConfigKey",
+                            new[] { new SQLiteParameter("@ConfigKey") { Value = ConfigKey } }).Rows[0][0]);
                     }
                     else
                         db.Update("ConfigParameters", values, "ID == " + ID);

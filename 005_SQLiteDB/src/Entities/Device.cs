@@ -161,10 +161,10 @@ namespace SQLiteDB.Entities
                     if (ID < 1)
                     {
                         db.Insert("Devices", values);
-                        // The name is put in quotes with each ' doubled, and matched with LIKE, so
-                        // % and _ act as wildcards. If several rows match, the ID returned by the
-                        // query is whichever it yields first.
-                        ID = Convert.ToInt32(db.ExecuteScalar("select ID from Devices where Name like '" + Name.Replace("'", "''") + "'"));
+                        // The name is bound and matched exactly. If several rows carry it, the
+                        // newest, the one just inserted, has the highest ID.
+                        ID = Convert.ToInt32(db.GetDataTable("select max(ID) from Devices where Name = @Name",
+                            new[] { new SQLiteParameter("@Name") { Value = Name } }).Rows[0][0]);
                     }
                     else
                         db.Update("Devices", values, "ID == " + ID);
