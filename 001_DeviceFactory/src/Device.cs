@@ -104,9 +104,10 @@ namespace DeviceFactory
             }
             catch (Exception ex)
             {
-                // Errors are written to the console and swallowed, so the constructors never fail
-                // here. Model keeps whatever was last assigned before the throw.
+                // Errors are written to the console and passed on, so the constructor fails
+                // rather than keep a half-made adaptor.
                 Console.WriteLine(GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
+                throw;
             }
         }
 
