@@ -21,6 +21,7 @@ namespace MeterStandIn
         public uint SerialNumber = 12345678;
         public string SoftwareVersion;        // "major.minor.patch"; null: MPR 1.5.0, GALTETOR 1.2.0
         public ushort DeviceId;               // 0: the family's id; another id lets a test see a meter of neither family
+        public int MaxWrite = 123;            // largest FC16 write taken, registers; a longer one gets an exception reply
     }
 
     public sealed class Meter : IDisposable
@@ -31,6 +32,7 @@ namespace MeterStandIn
         private TcpListener _listener;
         private PtyPort _pty;
         private volatile bool _stopped;
+        private readonly int _maxWrite;
         #endregion
 
         #region [Ctor]
@@ -44,6 +46,7 @@ namespace MeterStandIn
                 options.End = new DateTime(2026, 12, 1, 0, 0, 0);
             options.End = options.End.AddTicks(-(options.End.Ticks % TimeSpan.TicksPerMinute));
             _memory = new MeterMemory(options);
+            _maxWrite = options.MaxWrite;
         }
         #endregion
 
@@ -103,7 +106,7 @@ namespace MeterStandIn
             if (fc == 16 && pdu.Length >= 6)
             {
                 int addr = pdu[1] << 8 | pdu[2], count = pdu[3] << 8 | pdu[4], bytes = pdu[5];
-                if (count < 1 || count > 123 || bytes != count * 2 || pdu.Length < 6 + bytes)
+                if (count < 1 || count > _maxWrite || bytes != count * 2 || pdu.Length < 6 + bytes)
                     return new byte[] { 0x90, 3 };
                 var values = new ushort[count];
                 for (int k = 0; k < count; k++)

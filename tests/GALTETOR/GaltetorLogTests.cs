@@ -84,6 +84,29 @@ namespace LogReader.Tests.GALTETOR
         }
 
         [Fact]
+        public void ReadLog_MeterRefusingTheIndexReset_StillReads()
+        {
+            using var db = new TestDb();
+            using var stand = new GaltetorStand(maxWrite: 2);   // the 52-register index reset is refused
+
+            Assert.Equal(5, stand.Read(LogType.GALTETOR_VoltageRecord, End.AddHours(-1), End).Count);
+        }
+
+        [Fact]
+        public void ReadLog_StoredRecordAtIndexZero_EndsTheRead()
+        {
+            using var db = new TestDb();
+            using var stand = new GaltetorStand(count: 5);
+            stand.Read(LogType.GALTETOR_VoltageRecord, End.AddHours(-2), End);
+            // Stored as a meter numbering its records from 0 would have stored them.
+            new SQLiteDatabase().ExecuteNonQuery("update GALTETOR_VoltageRecords set RecordIndex = RecordIndex - 1");
+
+            var records = stand.Read(LogType.GALTETOR_VoltageRecord, End.AddHours(-2), End);
+
+            Assert.Equal(5, records.Select(r => ((dynamic)r).END_TIME).Distinct().Count());
+        }
+
+        [Fact]
         public void DeleteDeviceData_RemovesTheMetersRecords()
         {
             using var db = new TestDb();

@@ -20,9 +20,9 @@ namespace LogReader.Tests.GALTETOR
         public readonly Meter Meter;
         public readonly Adaptor Adaptor = new Adaptor();
 
-        public GaltetorStand(int count = 8, string name = "GAL1")
+        public GaltetorStand(int count = 8, string name = "GAL1", int maxWrite = 123)
         {
-            Meter = new Meter(new MeterOptions { Family = Family.GALTETOR, Count = count, End = End });
+            Meter = new Meter(new MeterOptions { Family = Family.GALTETOR, Count = count, End = End, MaxWrite = maxWrite });
             int port = Meter.StartTcp(0);
             using (var d = new SQLiteDB.Entities.Device(name))
             {

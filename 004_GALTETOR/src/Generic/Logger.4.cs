@@ -41,6 +41,7 @@ namespace GALTETOR.Generic
                     /// Result de var dersek RecordIndex deger--- Cihazdan sonraki degeri al ve kontrole devam et.
                     if (Results.ContainsKey(log.LogType) && Results[log.LogType].Any(q => q.RecordIndex == recordIndex))
                     {
+                        if (recordIndex == 0) break;
                         recordIndex--;
                         asc = true;
                         continue;
@@ -54,6 +55,7 @@ namespace GALTETOR.Generic
                     {
                         if (dynamicLOG == null)
                         {
+                            if (recordIndex == 0) break;
                             recordIndex--;
                             asc = true;
                             continue;

@@ -35,8 +35,8 @@ namespace GALTETOR.Generic
         private Base modbus;
         private Queue<QueuedLog> _logQ = new Queue<QueuedLog>();
         internal Dictionary<LogType, LogStatus> LogStatuses = new Dictionary<LogType, LogStatus>();
-        private static bool _abortFlag;
-        private static bool _isAutoRead;
+        private bool _abortFlag;
+        private bool _isAutoRead;
         private DeviceInfo deviceInformation;
         private RecordSettings recordSetting;
         private NetworkSettings networkSetting;
@@ -107,7 +107,7 @@ namespace GALTETOR.Generic
         {
             try
             {
-                _logQ.Clear();
+                lock (_logQ) _logQ.Clear();
                 _abortFlag = true;
             }
             catch (Exception ex)
@@ -119,9 +119,11 @@ namespace GALTETOR.Generic
         private void StartQueue(object o)
         {
             Thread.CurrentThread.Name = "StartQueue";
-            while (true)
+            while (!_isDisposed)
             {
-                if (_logQ.Count > 0)
+                int queued;
+                lock (_logQ) queued = _logQ.Count;
+                if (queued > 0)
                 {
                     ResetRecordIndexes();
 
@@ -129,7 +131,7 @@ namespace GALTETOR.Generic
 
                     try
                     {
-                        queuedLog = _logQ.Dequeue();
+                        lock (_logQ) queuedLog = _logQ.Dequeue();
                     }
                     catch (Exception ex)
                     {
@@ -170,10 +172,13 @@ namespace GALTETOR.Generic
                 var registerValues = Enumerable.Repeat<ushort>(ushort.MaxValue, wc).ToArray();
 
                 ushort errCode = 200;
-                while (errCode != 0)
+                var tries = 0;
+                while (errCode != 0 && tries++ < 3 && !_abortFlag)
                 {
                     errCode = modbus.WriteMultipleRegisters(reg, registerValues, registerValues.Length);
                 }
+                if (errCode != 0)
+                    return retValue;
 
                 retValue = true;
                 Console.WriteLine("                 ResetRecordIndexes Finished.. **************/");
@@ -276,7 +281,7 @@ namespace GALTETOR.Generic
             {
                 foreach (var logType in logTypes)
                 {
-                    _logQ.Enqueue(new QueuedLog(logType, startDate, endDate));
+                    lock (_logQ) _logQ.Enqueue(new QueuedLog(logType, startDate, endDate));
                     LogStatuses[logType] = LogStatus.InQueue;
                 }
             }
@@ -290,18 +295,21 @@ namespace GALTETOR.Generic
         {
             try
             {
-                var deletedItems = new Queue<QueuedLog>();
-                foreach (var qItem in _logQ.ToList().Select(item => _logQ.Dequeue()).Where(qItem => qItem.LogType != logType))
+                lock (_logQ)
                 {
-                    deletedItems.Enqueue(qItem);
-                }
+                    var deletedItems = new Queue<QueuedLog>();
+                    foreach (var qItem in _logQ.ToList().Select(item => _logQ.Dequeue()).Where(qItem => qItem.LogType != logType))
+                    {
+                        deletedItems.Enqueue(qItem);
+                    }
 
-                if (LogStatuses.Any() && LogStatuses.ContainsKey(logType) && LogStatuses[logType] == LogStatus.OnProgress)
-                    _abortFlag = true;
+                    if (LogStatuses.Any() && LogStatuses.ContainsKey(logType) && LogStatuses[logType] == LogStatus.OnProgress)
+                        _abortFlag = true;
 
-                foreach (var itm in deletedItems.ToList())
-                {
-                    _logQ.Enqueue(deletedItems.Dequeue());
+                    foreach (var itm in deletedItems.ToList())
+                    {
+                        _logQ.Enqueue(deletedItems.Dequeue());
+                    }
                 }
             }
             catch (Exception ex)
