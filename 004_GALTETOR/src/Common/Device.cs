@@ -280,8 +280,9 @@ namespace GALTETOR.Common
 
         public void Dispose()
         {
-            // The cached field: a logger that was never built has nothing to abort or dispose.
-            if (log != null)
+            // The cached field: a logger that was never built, or one a first call disposed, has
+            // nothing to abort or dispose.
+            if (log != null && !_isDisposed)
             {
                 // Running operations are aborted before the logger itself is disposed.
                 Log.AbortOperations();

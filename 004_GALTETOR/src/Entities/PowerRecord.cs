@@ -190,10 +190,8 @@ namespace GALTETOR.Entities
 		/// </summary>
 		public PowerRecord(PowerMINRecord minRecord, PowerAVGRecord avgRecord, PowerMAXRecord maxRecord)
 		{
-			// Any exception, such as one from a null argument, is only written to the console, so
-			// the constructor still returns an object holding whatever was copied before the
-			// failure. For example, a null avgRecord leaves the times and MIN_ values set while
-			// every AVG_ and MAX_ value stays 0.
+			// Any exception, such as one from a null argument, is written to the console and
+			// thrown on, so no half-filled record is returned.
 			try
 			{
 				this.SerialNumber = minRecord.SerialNumber;
@@ -326,9 +324,8 @@ namespace GALTETOR.Entities
 			}
 			catch (Exception ex)
 			{
-				// Only the message is written and nothing is rethrown, so the caller cannot tell
-				// the record is incomplete.
 				Console.WriteLine("ex: " + ex.Message);
+				throw;
 			}
 		}
 
