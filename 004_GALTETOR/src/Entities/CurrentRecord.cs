@@ -168,11 +168,10 @@ namespace GALTETOR.Entities
 						new SQLiteParameter("@START_TIME", START_TIME),
 						new SQLiteParameter("@END_TIME", END_TIME)
 					};
-					// LIKE in SQLite ignores ASCII case in the serial, while the times must match
-					// exactly.
+					// The serial and the times must match exactly.
 					DataTable dt = GALTETOR_Database.GetDataTable(
 						"select * from GALTETOR_CurrentRecords "+
-						"where SerialNumber like @SerialNumber and "+
+						"where SerialNumber = @SerialNumber and "+
 						"START_TIME = @START_TIME and END_TIME = @END_TIME",
 						parameters
 					);

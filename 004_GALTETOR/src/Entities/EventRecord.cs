@@ -357,10 +357,9 @@ namespace GALTETOR.Entities
                         new SQLiteParameter("@Type") {Value = Type}
                     };
 
-                    // LIKE makes % and _ in a serial number act as wildcards. SQLite's LIKE also
-                    // ignores ASCII case by default.
+                    // The serial number must match exactly, not as a LIKE pattern.
                     var dt = db.GetDataTable("select * from GALTETOR_EventRecords where " +
-                                             "SerialNumber like @SerialNumber and " +
+                                             "SerialNumber = @SerialNumber and " +
                                              "START_TIME = @START_TIME and " +
                                              "END_TIME = @END_TIME and " +
                                              "Type = @Type", param);

@@ -242,9 +242,8 @@ namespace GALTETOR.Entities
                         new System.Data.SQLite.SQLiteParameter("@END_TIME", END_TIME),
                     };
 
-                    // SerialNumber is compared with LIKE, which SQLite applies without regard to
-                    // ASCII case. Both times must equal the stored values exactly.
-                    DataTable dt = sqlDB.GetDataTable("select * from GALTETOR_PowerAVGRecords where SerialNumber like @SerialNumber "
+                    // SerialNumber and both times must equal the stored values exactly.
+                    DataTable dt = sqlDB.GetDataTable("select * from GALTETOR_PowerAVGRecords where SerialNumber = @SerialNumber "
                                                     + "and START_TIME = @START_TIME and END_TIME = @END_TIME", parameters);
                     return (dt.Rows.Count > 0);
                 }

@@ -247,11 +247,10 @@ namespace GALTETOR.Entities
                         new SQLiteParameter("@START_TIME", START_TIME),
                         new SQLiteParameter("@END_TIME", END_TIME)
                     };
-                    // SerialNumber is matched with LIKE, which in SQLite ignores ASCII letter
-                    // case, while both times must be equal.
+                    // SerialNumber and both times must be equal.
                     DataTable dt = GALTETOR_Database.GetDataTable(
                         "select * from GALTETOR_PowerMAXRecords " +
-                        "where SerialNumber like @SerialNumber and " +
+                        "where SerialNumber = @SerialNumber and " +
                         "START_TIME = @START_TIME and END_TIME = @END_TIME",
                         parameters
                         );

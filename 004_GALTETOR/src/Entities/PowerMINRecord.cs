@@ -238,10 +238,9 @@ namespace GALTETOR.Entities
                         new SQLiteParameter("@END_TIME") {Value = END_TIME}
                     };
 
-                    // LIKE makes % and _ in a serial number act as wildcards, and it ignores ASCII
-                    // case.
+                    // The serial number must match exactly, not as a LIKE pattern.
                     var dt = db.GetDataTable("select * from GALTETOR_PowerMINRecords where " +
-                                             "SerialNumber like @SerialNumber and " +
+                                             "SerialNumber = @SerialNumber and " +
                                              "START_TIME = @START_TIME and " +
                                              "END_TIME = @END_TIME", param);
 

@@ -130,9 +130,8 @@ namespace GALTETOR.Entities
 						new System.Data.SQLite.SQLiteParameter("@END_TIME"){Value = this.END_TIME},
 					};
 
-					// With LIKE, a % or _ in a serial number matches other serials; RecordIndex is
-					// not part of the match.
-					return db.GetDataTable("select * from GALTETOR_ProfileRecords where SerialNumber like @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", sqlParams).Rows.Count > 0;
+					// The serial number must match exactly; RecordIndex is not part of the match.
+					return db.GetDataTable("select * from GALTETOR_ProfileRecords where SerialNumber = @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", sqlParams).Rows.Count > 0;
 				}
 			}
 			catch (Exception)

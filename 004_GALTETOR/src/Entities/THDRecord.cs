@@ -291,9 +291,8 @@ namespace GALTETOR.Entities
                         new System.Data.SQLite.SQLiteParameter("@END_TIME"){Value = END_TIME}
                     };
 
-                    // In SQLite, LIKE makes the serial match case-insensitive for ASCII letters,
-                    // and a % or _ in a serial number acts as a wildcard.
-                    string sql = "select * from GALTETOR_THDRecords where SerialNumber like @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME";
+                    // The serial number must match exactly, not as a LIKE pattern.
+                    string sql = "select * from GALTETOR_THDRecords where SerialNumber = @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME";
 
                     if (db.GetDataTable(sql, parameters).Rows.Count > 0)
                         return true;

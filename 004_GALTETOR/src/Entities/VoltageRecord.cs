@@ -222,9 +222,8 @@ namespace GALTETOR.Entities
                         new System.Data.SQLite.SQLiteParameter("@END_TIME"){Value = END_TIME}
                     };
                     
-                    // In SQLite, LIKE ignores ASCII case, and a % or _ in the serial number acts
-                    // as a wildcard.
-                    string sql = "select * from GALTETOR_VoltageRecords where SerialNumber like @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME";
+                    // The serial number must match exactly, not as a LIKE pattern.
+                    string sql = "select * from GALTETOR_VoltageRecords where SerialNumber = @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME";
 
                     if (db.GetDataTable(sql, parameters).Rows.Count > 0)
                         return true;
