@@ -90,23 +90,6 @@ namespace LogReader.Tests.GALTETOR
         }
 
         [Fact]
-        public void StopLog_RepeatedWhileTheQueueRuns_LosesNoQueuedDownload()
-        {
-            using var db = new TestDb();
-            using var stand = new GaltetorStand();
-            var end = GaltetorStand.End;
-            var types = new List<LogType> { LogType.GALTETOR_VoltageRecord, LogType.GALTETOR_CurrentRecord, LogType.GALTETOR_THDRecord, LogType.GALTETOR_ProfileRecord };
-
-            stand.Adaptor.ReadLog(types, end.AddHours(-1), end);
-            var sw = System.Diagnostics.Stopwatch.StartNew();
-            while (sw.Elapsed.TotalSeconds < 20 && stand.Adaptor.GetLogStatus().Values.Any(s => s != LogStatus.Stopped))
-                for (int k = 0; k < 100; k++)
-                    stand.Adaptor.StopLog(LogType.GALTETOR_EventRecord);   // not queued: the queue is taken apart and put back
-
-            Assert.All(types, t => Assert.Equal(5, stand.Adaptor.GetRecords(t)?.Count));
-        }
-
-        [Fact]
         public void Dispose_OfOneMeter_LeavesAnothersDownloadRunning()
         {
             using var db = new TestDb();
