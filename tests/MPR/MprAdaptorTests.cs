@@ -78,6 +78,19 @@ namespace LogReader.Tests.MPR
         }
 
         [Fact]
+        public void TwoMetersAreEachReadOverTheirOwnConnection()
+        {
+            using var a = new MprStand();
+            using var b = new MprStand(beforeConnect: port =>
+            {
+                using var m = new Base(1, "127.0.0.1", port) { Timeout = 1000 };
+                Assert.Equal(0, m.WriteMultipleRegisters(16387, new ushort[] { 200 }, 1));
+            });
+            NetworkSettings na = a.Adaptor.NetworkSettings, nb = b.Adaptor.NetworkSettings;
+            Assert.Equal(((ushort)100, (ushort)200), (na.CurrentTransformerPrimary, nb.CurrentTransformerPrimary));
+        }
+
+        [Fact]
         public void ApproximateRecordsCountsPeriodsFromStartToNow()
         {
             using var s = new MprStand();

@@ -214,7 +214,7 @@ namespace MPR34X_CL.Generic
         {
             try
             {
-                _logQ.Clear();
+                lock (_logQ) _logQ.Clear();
                 _abortFlag = true;
             }
             catch (Exception ex)
@@ -308,15 +308,17 @@ namespace MPR34X_CL.Generic
         public void StartQueue(object o)
         {
             Thread.CurrentThread.Name = "StartQueue";
-            while (true)
+            while (!_isDisposed)
             {
-                if (_logQ.Count > 0)
+                int pending;
+                lock (_logQ) pending = _logQ.Count;
+                if (pending > 0)
                 {
                     ResetRecordIndexes();
                     QueuedLog queuedLog = null;
                     try
                     {
-                        queuedLog = _logQ.Dequeue();
+                        lock (_logQ) queuedLog = _logQ.Dequeue();
                     }
                     catch (Exception ex)
                     {

@@ -97,7 +97,7 @@ namespace MPR34X_CL.Generic
             {
                 foreach (LogType lt in logTypes)
                 {
-                    _logQ.Enqueue(new QueuedLog(lt, startDate, endDate));
+                    lock (_logQ) _logQ.Enqueue(new QueuedLog(lt, startDate, endDate));
                     this.LogStatuses[lt] = LogStatus.InQueue;
                 }
             }
@@ -116,25 +116,28 @@ namespace MPR34X_CL.Generic
         {
             try
             {
-                Queue<QueuedLog> newQ = new Queue<QueuedLog>();
-                foreach (QueuedLog log in this._logQ.ToList())
+                lock (this._logQ)
                 {
-                    QueuedLog queuedLog = this._logQ.Dequeue();
-
-                    if (queuedLog.LogType != logType)
+                    Queue<QueuedLog> newQ = new Queue<QueuedLog>();
+                    foreach (QueuedLog log in this._logQ.ToList())
                     {
-                        newQ.Enqueue(queuedLog);
+                        QueuedLog queuedLog = this._logQ.Dequeue();
+
+                        if (queuedLog.LogType != logType)
+                        {
+                            newQ.Enqueue(queuedLog);
+                        }
                     }
-                }
 
-                if (this.LogStatuses.Any() && this.LogStatuses.ContainsKey(logType) && this.LogStatuses[logType] == LogStatus.OnProgress)
-                {
-                    _abortFlag = true;
-                }
+                    if (this.LogStatuses.Any() && this.LogStatuses.ContainsKey(logType) && this.LogStatuses[logType] == LogStatus.OnProgress)
+                    {
+                        _abortFlag = true;
+                    }
 
-                foreach (QueuedLog log in newQ.ToList())
-                {
-                    this._logQ.Enqueue(newQ.Dequeue());
+                    foreach (QueuedLog log in newQ.ToList())
+                    {
+                        this._logQ.Enqueue(newQ.Dequeue());
+                    }
                 }
             }
             catch (Exception ex)

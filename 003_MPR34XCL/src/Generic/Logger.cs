@@ -13,10 +13,10 @@ namespace MPR34X_CL.Generic
     public partial class Logger : IDeviceLogger, IDisposable
     {
         private int rIndex;
-        private static nint _handle;
+        private nint _handle;
         private int DeviceID;
         private ushort Delay;
-        private static bool _abortFlag;
+        private bool _abortFlag;
         private ushort Timeout;
 
         private readonly string _hostIp;
@@ -32,7 +32,7 @@ namespace MPR34X_CL.Generic
         private readonly ushort _stopBit;
         private readonly ushort _tcpPort;
         private DeviceInfo deviceInformation;
-        private static bool _isAutoRead;
+        private bool _isAutoRead;
 
         private RecordSettings recordSetting;
 
