@@ -136,6 +136,18 @@ namespace LogReader.Tests.MPR
             Assert.InRange(s.Adaptor.GetRecords(Enums.LogType.MPR_VoltageRecord)?.Count ?? 0, 0, 2999);
         }
 
+        /// <summary>The meter goes away during a download: it and the next queued one end (Stopped).</summary>
+        [Fact]
+        public void LostMeterEndsTheRunningAndTheQueuedDownload()
+        {
+            using var s = new MprStand(count: 3000);
+            s.Adaptor.ReadLog(new List<Enums.LogType> { Enums.LogType.MPR_VoltageRecord, Enums.LogType.MPR_PowerRecord }, MprStand.End.AddDays(-40), MprStand.End);
+            s.WaitForRows("VoltageRecords", 10);
+            s.Meter.Dispose();
+            s.WaitFor(Enums.LogType.MPR_VoltageRecord, Enums.LogStatus.Stopped);
+            s.WaitFor(Enums.LogType.MPR_PowerRecord, Enums.LogStatus.Stopped);
+        }
+
         [Fact]
         public void DisposeAbortsTheDownloadAndDropsTheQueue()
         {

@@ -24,7 +24,7 @@ namespace MPR34X_CL.Generic
                 {
                     rec = GetRecordFromDevice(logType, false);
 
-                    if (rec == null) continue;
+                    if (rec == null) break;
 
                     logger.Info("Record =" + rec.END_TIME);
 

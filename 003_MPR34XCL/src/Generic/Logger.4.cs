@@ -27,7 +27,7 @@ namespace MPR34X_CL.Generic
                 {
                     dynamic record = GetRecordFromDevice(log.LogType, false);
 
-                    if (record == null) continue;
+                    if (record == null) break;
 
                     if (record.START_TIME < log.StartDate && record.END_TIME < log.StartDate) break;
 

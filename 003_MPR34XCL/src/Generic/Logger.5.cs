@@ -394,7 +394,8 @@ namespace MPR34X_CL.Generic
                 ushort[] readValues = VersionConverter(DeviceInformation.SoftwareVersion)
                     <= VersionConverter("1.4.0") ? new ushort[15] : new ushort[18];
 
-                while (true)
+                int tries = 0;
+                while (tries++ < 3)
                 {
                     ushort returnValue = ReadMultipleRegisters(21001, readValues,
                                               (ushort)readValues.Length);
@@ -551,14 +552,18 @@ namespace MPR34X_CL.Generic
                                     <= VersionConverter("1.4.0") ? new ushort[10] : new ushort[12];
                 Array.Clear(writeValues, 0, writeValues.Length);
                 var returnValue = 200;
+                var tries = 0;
 
-                while (returnValue != 0)
+                while (returnValue != 0 && tries++ < 3 && !_isDisposed)
                     returnValue = WriteMultipleRegisters(21201, writeValues, writeValues.Length);
+                if (returnValue != 0) return false;
 
                 returnValue = 200;
+                tries = 0;
 
-                while (returnValue != 0)
+                while (returnValue != 0 && tries++ < 3 && !_isDisposed)
                     returnValue = WriteMultipleRegisters(8001, new ushort[1], 1);
+                if (returnValue != 0) return false;
                 isSuccess = true;
                 logger.Info("Record Index Reset Completed..");
                 Console.WriteLine("Record Index Reset Completed..");
@@ -580,7 +585,8 @@ namespace MPR34X_CL.Generic
             var isSuccess = false;
             try
             {
-                while (!_abortFlag)
+                int tries = 0;
+                while (!_abortFlag && tries++ < 3)
                 {
                     ushort address = 0;
 

@@ -36,7 +36,7 @@ namespace MPR34X_CL.Generic
                 {
                     dynamic record = GetRecordFromDevice(log.LogType, false);
                     if (record == null)
-                        continue;
+                        break;
 
                     if (record.START_TIME < log.StartDate && record.END_TIME < log.EndDate)
                         break;

@@ -37,9 +37,11 @@ namespace MPR34X_CL.Generic
         {
             try
             {
-                // Retries the same read after each failed attempt. It leaves only on success, when
-                // the abort flag is set (null), or on an exception (null).
-                while (!_abortFlag)
+                // Retries the same read after a failed attempt, three tries in all. It leaves on
+                // success, after the third failure or when the abort flag is set (null), or on an
+                // exception (null).
+                int tries = 0;
+                while (!_abortFlag && tries++ < 3)
                 {
 
                     ushort startRef;
@@ -185,10 +187,10 @@ namespace MPR34X_CL.Generic
 
             try
             {
-                // With retryCount 0, this resets until a handle exists and never gives up. With
-                // retryCount above 0, it resets exactly that many times, even if a handle is
+                // With retryCount 0, this resets once when no handle is open; the callers retry.
+                // With retryCount above 0, it resets exactly that many times, even if a handle is
                 // already open.
-                for (int i = 0; (_handle == IntPtr.Zero && retryCount == 0) || i < retryCount; i++)
+                for (int i = 0; (_handle == IntPtr.Zero && retryCount == 0 && i == 0) || i < retryCount; i++)
                 {
                     ResetConnection();
                 }
@@ -224,7 +226,7 @@ namespace MPR34X_CL.Generic
             try
             {
 
-                for (int i = 0; (_handle == IntPtr.Zero && retryCount == 0) || i < retryCount; i++)
+                for (int i = 0; (_handle == IntPtr.Zero && retryCount == 0 && i == 0) || i < retryCount; i++)
                 {
                     ResetConnection();
                 }
