@@ -38,7 +38,7 @@ namespace MPR34X_CL.Generic
                     if (record == null)
                         break;
 
-                    if (record.START_TIME < log.StartDate && record.END_TIME < log.EndDate)
+                    if (record.START_TIME < log.StartDate && record.END_TIME < log.StartDate)
                         break;
 
                     if (previousRecordIndex == Convert.ToInt32(record.RecordIndex) || (previousRecordIndex > 1 && record.RecordIndex == 1))
