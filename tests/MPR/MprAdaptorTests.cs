@@ -169,6 +169,11 @@ namespace LogReader.Tests.MPR
             s.Read(Enums.LogType.MPR_EventRecord, MprStand.End.AddHours(-1), MprStand.End);
             Assert.Contains(MprStand.Serial, new DBConnect().GetSerialNumbers());
 
+            // a device just loaded, before anything has built its logger
+            Assert.True(new MPR34X_CL.Common.Device("MPR1").DeleteDeviceData());
+            Assert.DoesNotContain(MprStand.Serial, new DBConnect().GetSerialNumbers());
+
+            s.Read(Enums.LogType.MPR_ProfileRecord, MprStand.End.AddHours(-1), MprStand.End);
             Assert.True(s.Adaptor._device.DeleteDeviceData());
             Assert.DoesNotContain(MprStand.Serial, new DBConnect().GetSerialNumbers());
         }

@@ -138,13 +138,13 @@ namespace MPR34X_CL.Common
             {
                 using (DBConnect dbConnect = new DBConnect())
                 {
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("VoltageRecords"), this.log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("PowerRecords"), this.log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("CurrentRecords"), this.log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("THDRecords"), this.log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("ProfileRecords"), this.log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("EventRecords"), this.log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("TemperatureRecords"), this.log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("VoltageRecords"), this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("PowerRecords"), this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("CurrentRecords"), this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("THDRecords"), this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("ProfileRecords"), this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("EventRecords"), this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("TemperatureRecords"), this.Log.SerialNumber);
                 }
                 return true;
             }
@@ -282,11 +282,11 @@ namespace MPR34X_CL.Common
         /// </summary>
         public void Dispose()
         {
-            if (this.Log != null)
+            if (this.log != null)
             {
-                this.Log.AbortOperations();
-                this.Log.CloseConnection();
-                this.Log.Dispose();
+                this.log.AbortOperations();
+                this.log.CloseConnection();
+                this.log.Dispose();
             }
             this.Dispose(true);
             GC.SuppressFinalize((object)this);
