@@ -55,6 +55,7 @@ namespace LogReader.Tests.MPR
             Assert.Equal(Logs, reports.Select(r => (Enums.LogType)r.Tag));
             Assert.Equal(new[] { true, false, false, false, false, false, false }, reports.Select(r => r.IsChecked));
             Assert.Equal(new[] { false, true, true, true, true, true, true }, reports.Select(r => r.IsHitTestVisible));
+            Assert.Empty(new MPR34X_CL.Model.Adaptor().GetReportTypes());
         }
 
         /// <summary>Devices that log no records, or no THD, report them disabled whatever the meter holds.</summary>

@@ -158,7 +158,7 @@ namespace MPR34X_CL.Model
         public List<ReportCheckBox> GetReportTypes()
         {
             var reportCheckBoxs = new List<ReportCheckBox>();
-            foreach (var recordSetting in RecordSettings)
+            foreach (var recordSetting in RecordSettings ?? new List<RecordSetting>())
             {
                 reportCheckBoxs.Add(new ReportCheckBox()
                 {
