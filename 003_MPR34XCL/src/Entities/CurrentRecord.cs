@@ -202,7 +202,7 @@ namespace MPR34X_CL.Entities
 
         /// <summary>
         /// The duplicate key is serial number plus start and end time. LIKE is used, so '%' or '_'
-        /// in a serial number act as wildcards. A query error returns true, which makes Save skip
+        /// in a serial number act as wildcards. A query error returns false, so Save still tries
         /// the insert.
         /// </summary>
         private bool CheckIfExists()
@@ -221,7 +221,7 @@ namespace MPR34X_CL.Entities
             }
             catch (Exception)
             {
-                return true;
+                return false;
             }
         }
         #endregion

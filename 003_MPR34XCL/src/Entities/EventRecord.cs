@@ -290,7 +290,7 @@ namespace MPR34X_CL.Entities
         /// <summary>
         /// The duplicate key adds Type to serial and times, so events with the same times but
         /// different types are kept separately. LIKE makes '%' and '_' in a serial act as
-        /// wildcards. A query error returns true, and Save then skips the insert.
+        /// wildcards. A query error returns false, and Save then still tries the insert.
         /// </summary>
         private bool CheckIfExists()
         {
@@ -309,7 +309,7 @@ namespace MPR34X_CL.Entities
             }
             catch (Exception)
             {
-                return true;
+                return false;
             }
         }
         #endregion

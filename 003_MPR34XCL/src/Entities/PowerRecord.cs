@@ -200,8 +200,8 @@ namespace MPR34X_CL.Entities
             }
             catch (Exception)
             {
-                // Any error counts as an existing row, so Save skips the insert and returns false.
-                return true;
+                // Any error counts as no existing row, so Save still tries the insert.
+                return false;
             }
         }
 

@@ -131,8 +131,8 @@ namespace MPR34X_CL.Entities
             }
             catch (Exception)
             {
-                // Any error is treated as a duplicate, so Save returns false without inserting.
-                return true;
+                // Any error is treated as no duplicate, so Save still tries the insert.
+                return false;
             }
         }
 

@@ -167,8 +167,8 @@ namespace MPR34X_CL.Entities
         #region FUNCTIONS
 
         /// <summary>
-        /// Returns true only when a new row was inserted. An existing row, a failed existence check
-        /// and an insert error all return false.
+        /// Returns true only when a new row was inserted. An existing row and an insert error both
+        /// return false.
         /// </summary>
         internal bool Save()
         {
@@ -200,7 +200,7 @@ namespace MPR34X_CL.Entities
         }
 
         /// <summary>
-        /// Any error here returns true, so Save then skips the insert.
+        /// Any error here returns false, so Save then still tries the insert.
         /// </summary>
         bool CheckIfExists()
         {
@@ -217,7 +217,7 @@ namespace MPR34X_CL.Entities
             }
             catch (Exception)
             {
-                return true;
+                return false;
             }
 
         }

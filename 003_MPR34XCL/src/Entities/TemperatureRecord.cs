@@ -156,8 +156,8 @@ namespace MPR34X_CL.Entities
             }
             catch (Exception)
             {
-                // Any error counts as a duplicate, so Save returns false without inserting.
-                return true;
+                // Any error counts as no duplicate, so Save still tries the insert.
+                return false;
             }
         }
 

@@ -154,7 +154,7 @@ namespace MPR34X_CL.Entities
         #region FUNCTIONS
 
         /// <summary>
-        /// True only after an insert. A duplicate, a failed check or an insert error gives false.
+        /// True only after an insert. A duplicate or an insert error gives false.
         /// </summary>
         internal bool Save()
         {
@@ -184,7 +184,7 @@ namespace MPR34X_CL.Entities
         }
 
         /// <summary>
-        /// Errors count as existing, so a failing lookup blocks the insert.
+        /// Errors count as not existing, so a failing lookup does not block the insert.
         /// </summary>
         bool CheckIfExists()
         {
@@ -201,7 +201,7 @@ namespace MPR34X_CL.Entities
             }
             catch (Exception)
             {
-                return true;
+                return false;
             }
 
         }
