@@ -172,8 +172,8 @@ namespace MPR34X_CL.Common
 			}
 
 			/// <summary>
-			/// Bits 1, 2, 4 and 8 stand for phases 1 to 4, e.g. 13 (1+4+8) gives "134". A value of
-			/// 8 alone gives empty text, and values outside 0 to 15 give "POR".
+			/// Bits 1, 2, 4 and 8 stand for phases 1 to 4, e.g. 13 (1+4+8) gives "134". Values
+			/// outside 0 to 15 give "POR".
 			/// </summary>
 			public string PhaseSelector(int value)
 			{
@@ -207,7 +207,7 @@ namespace MPR34X_CL.Common
 							str = "123";
 							break;
 						case 8:
-							str = string.Empty;
+							str = "4";
 							break;
 						case 9:
 							str = "14";
