@@ -89,8 +89,8 @@ namespace DeviceFactory
                 else
                 {
                     // This runs only when the MPR34x probe did not match, before the GALTETOR adaptor
-                    // is tried.
-                    new Logger().CloseConnection();
+                    // is tried: the probe's own connection is closed (each logger has its own).
+                    Model.FinishHim();
                 }
 
                 Model = new GALTETOR.Model.Adaptor();

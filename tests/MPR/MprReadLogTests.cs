@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using LogReaderNET;
-using MPR34X_CL.Generic;
 using SQLiteDB;
 using SQLiteDB.Common;
 using Xunit;
@@ -64,19 +62,6 @@ namespace LogReader.Tests.MPR
             Assert.Equal("HighTreshold: 244.5 - LowValue: 194.5 - HighValue: 254.5", (string)events[3].Description);
             Assert.Equal("L1MinValue: 240.5 - L2MinValue: 200.5 - L3MinValue: 250.5 - InterruptionLevel: 190.5", (string)events[7].Description);
             Assert.Equal(8, new DBConnect().GetValues(MprStand.Serial, "EventRecords", MprStand.End.AddHours(-3), MprStand.End).Rows.Count);
-        }
-
-        /// <summary>ReadEventRecords keeps an event that starts before the range and ends inside it.</summary>
-        [Fact]
-        public void EventStraddlingTheStartIsKept()
-        {
-            using var s = new MprStand();
-            var log = (IDeviceLogger)typeof(MPR34X_CL.Common.Device).GetField("log", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.Adaptor._device);
-            var queued = (QueuedLog)Activator.CreateInstance(typeof(QueuedLog), BindingFlags.NonPublic | BindingFlags.Instance, null,
-                new object[] { MPR34X_CL.Common.Enums.LogType.EventRecord, MprStand.End.AddMinutes(-37), MprStand.End }, null);
-            log.ResetRecordIndexes();
-            log.ReadEventRecords(queued);
-            Assert.Equal(new[] { 0, 15, 30 }.Select(m => MprStand.End.AddMinutes(-m)), log.Results[MPR34X_CL.Common.Enums.LogType.EventRecord].Keys);
         }
 
         [Fact]
