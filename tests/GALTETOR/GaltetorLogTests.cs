@@ -120,6 +120,11 @@ namespace LogReader.Tests.GALTETOR
             Assert.True(device.DeleteDeviceData());
             Assert.Equal(0, Stored("GALTETOR_VoltageRecords", End.AddDays(-1), End));
             Assert.Equal(0, Stored("GALTETOR_EventRecords", End.AddDays(-1), End));
+
+            // a device just loaded, before anything has built its logger
+            stand.Read(LogType.GALTETOR_VoltageRecord, End.AddHours(-1), End);
+            Assert.True(new global::GALTETOR.Common.Device("GAL1").DeleteDeviceData());
+            Assert.Equal(0, Stored("GALTETOR_VoltageRecords", End.AddDays(-1), End));
         }
 
         private static EventRecord Event(short logType, short type, uint source = 0, uint param1 = 0, uint param2 = 0)

@@ -100,8 +100,8 @@ namespace GALTETOR.Common
         }
 
         /// <summary>
-        /// This reads the cached log field, not the Log property, so Log must already have been
-        /// built. Otherwise the call fails and returns false.
+        /// The serial number comes through the Log property, so a device just loaded builds its
+        /// logger first.
         /// </summary>
         public bool DeleteDeviceData()
         {
@@ -109,14 +109,14 @@ namespace GALTETOR.Common
             {
                 using (SQLiteDB.Common.DBConnect dataConnection = new SQLiteDB.Common.DBConnect())
                 {
-                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_VoltageRecords", this.log.SerialNumber);
-                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_PowerMinRecords", this.log.SerialNumber);
-                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_PowerAvgRecords", this.log.SerialNumber);
-                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_PowerMaxRecords", this.log.SerialNumber);
-                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_CurrentRecords", this.log.SerialNumber);
-                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_THDRecords", this.log.SerialNumber);
-                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_ProfileRecords", this.log.SerialNumber);
-                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_EventRecords", this.log.SerialNumber);
+                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_VoltageRecords", this.Log.SerialNumber);
+                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_PowerMinRecords", this.Log.SerialNumber);
+                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_PowerAvgRecords", this.Log.SerialNumber);
+                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_PowerMaxRecords", this.Log.SerialNumber);
+                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_CurrentRecords", this.Log.SerialNumber);
+                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_THDRecords", this.Log.SerialNumber);
+                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_ProfileRecords", this.Log.SerialNumber);
+                    dataConnection.DeleteDeviceDatabyTableName("GALTETOR_EventRecords", this.Log.SerialNumber);
                 }
                 return true;
             }
