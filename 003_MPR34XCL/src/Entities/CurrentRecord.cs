@@ -201,9 +201,8 @@ namespace MPR34X_CL.Entities
         }
 
         /// <summary>
-        /// The duplicate key is serial number plus start and end time. LIKE is used, so '%' or '_'
-        /// in a serial number act as wildcards. A query error returns false, so Save still tries
-        /// the insert.
+        /// The duplicate key is serial number plus start and end time, each matched exactly. A
+        /// query error returns false, so Save still tries the insert.
         /// </summary>
         private bool CheckIfExists()
         {
@@ -216,7 +215,7 @@ namespace MPR34X_CL.Entities
                         new SQLiteParameter("@START_TIME"){ Value = this.START_TIME },
                         new SQLiteParameter("@END_TIME"){ Value = this.END_TIME }
                     };
-                    return db.GetDataTable("select * from CurrentRecords where SerialNumber like @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", param).Rows.Count > 0;
+                    return db.GetDataTable("select * from CurrentRecords where SerialNumber = @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", param).Rows.Count > 0;
                 }
             }
             catch (Exception)

@@ -289,8 +289,8 @@ namespace MPR34X_CL.Entities
 
         /// <summary>
         /// The duplicate key adds Type to serial and times, so events with the same times but
-        /// different types are kept separately. LIKE makes '%' and '_' in a serial act as
-        /// wildcards. A query error returns false, and Save then still tries the insert.
+        /// different types are kept separately. The serial is matched exactly. A query error
+        /// returns false, and Save then still tries the insert.
         /// </summary>
         private bool CheckIfExists()
         {
@@ -304,7 +304,7 @@ namespace MPR34X_CL.Entities
                                                   new SQLiteParameter("@END_TIME") { Value = this.END_TIME },
                                                   new SQLiteParameter("@Type") { Value = this.Type }
                                               };
-                    return db.GetDataTable("select * from EventRecords where SerialNumber like @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME and Type = @Type", param).Rows.Count > 0;
+                    return db.GetDataTable("select * from EventRecords where SerialNumber = @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME and Type = @Type", param).Rows.Count > 0;
                 }
             }
             catch (Exception)

@@ -192,9 +192,8 @@ namespace MPR34X_CL.Entities
                         new SQLiteParameter("@START_TIME") { Value = this.START_TIME },
                         new SQLiteParameter("@END_TIME") { Value = this.END_TIME }
                     };
-                    // SQLite LIKE without wildcards still compares ASCII letters
-                    // case-insensitively.
-                    DataTable dT = db.GetDataTable("select * from PowerRecords where SerialNumber like @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", parameters);
+                    // The serial number must match exactly, not as a LIKE pattern.
+                    DataTable dT = db.GetDataTable("select * from PowerRecords where SerialNumber = @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", parameters);
                     return dT.Rows.Count > 0;
                 }
             }

@@ -209,9 +209,8 @@ namespace MPR34X_CL.Entities
                 using (SQLiteDatabase _db = new SQLiteDatabase())
                 {
                     var parms = new System.Data.SQLite.SQLiteParameter[] { new System.Data.SQLite.SQLiteParameter("@SerialNumber") { Value = SerialNumber }, new System.Data.SQLite.SQLiteParameter("@START_TIME") { Value = START_TIME }, new System.Data.SQLite.SQLiteParameter("@END_TIME") { Value = END_TIME } };
-                    // SerialNumber is compared with LIKE, so SQLite ignores ASCII case and treats
-                    // % and _ as wildcards. Both times must match exactly.
-                    var dt = _db.GetDataTable("select * from THDRecords where SerialNumber like @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", parms);
+                    // SerialNumber and both times must match exactly.
+                    var dt = _db.GetDataTable("select * from THDRecords where SerialNumber = @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", parms);
                     return dt.Rows.Count > 0;
                 }
             }

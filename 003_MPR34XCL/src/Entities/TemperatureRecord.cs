@@ -150,7 +150,7 @@ namespace MPR34X_CL.Entities
                         new SQLiteParameter("@START_TIME") { Value = this.START_TIME },
                         new SQLiteParameter("@END_TIME") { Value = this.END_TIME }
                     };
-                    DataTable dT = db.GetDataTable("select * from TemperatureRecords where SerialNumber like @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", parameters);
+                    DataTable dT = db.GetDataTable("select * from TemperatureRecords where SerialNumber = @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", parameters);
                     return dT.Rows.Count > 0;
                 }
             }

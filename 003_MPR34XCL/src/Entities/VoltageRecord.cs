@@ -193,9 +193,8 @@ namespace MPR34X_CL.Entities
                 using (SQLiteDatabase _db = new SQLiteDatabase())
                 {
                     var parms = new SQLiteParameter[] { new SQLiteParameter("@SerialNumber") { Value = SerialNumber }, new SQLiteParameter("@START_TIME") { Value = START_TIME }, new SQLiteParameter("@END_TIME") { Value = END_TIME } };
-                    // LIKE matching on the serial number ignores ASCII case and treats % and _ as
-                    // wildcards.
-                    var dt = _db.GetDataTable("select * from VoltageRecords where SerialNumber like @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", parms);
+                    // The serial number must match exactly, not as a LIKE pattern.
+                    var dt = _db.GetDataTable("select * from VoltageRecords where SerialNumber = @SerialNumber and START_TIME = @START_TIME and END_TIME = @END_TIME", parms);
                     return dt.Rows.Count > 0;
                 }
             }
