@@ -216,20 +216,20 @@ namespace GALTETOR.Generic
             switch (modelInfo.DeviceModel)
             {
                 case "C10301":
-                    modelInfo._model("GALTETOR", "RGAx", "RGA-15S");
+                    modelInfo.SetModel("GALTETOR", "RGAx", "RGA-15S");
                     break;
                 case "C10302":
-                    modelInfo._model("GALTETOR", "RGAx", "RGA-20S");
+                    modelInfo.SetModel("GALTETOR", "RGAx", "RGA-20S");
                     break;
                 case "C10401":
-                    modelInfo._model("GALTETOR", "RGAx", "RGSR-15S");
+                    modelInfo.SetModel("GALTETOR", "RGAx", "RGSR-15S");
                     break;
                 case "C10402":
-                    modelInfo._model("GALTETOR", "RGAx", "RGSR-20S");
+                    modelInfo.SetModel("GALTETOR", "RGAx", "RGSR-20S");
                     break;
                 // Unknown identifiers get null for all three model fields.
                 default:
-                    modelInfo._model(null, null, null);
+                    modelInfo.SetModel(null, null, null);
                     break;
             }
 

@@ -12,7 +12,7 @@ namespace LogReaderNET.Generic
             DeviceModel = deviceModel;
         }
 
-        public void _model(string baseModel, string parentModel, string model)
+        public void SetModel(string baseModel, string parentModel, string model)
         {
             BaseModel = baseModel;
             ParentModel = parentModel;

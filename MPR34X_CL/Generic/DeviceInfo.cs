@@ -197,210 +197,210 @@ namespace MPR34X_CL.Generic
             switch (model.DeviceModel)
             {
                 case "A13101":
-                    model._model("MPR", "MPR4x", "MPR-14S");
+                    model.SetModel("MPR", "MPR4x", "MPR-14S");
                     break;
                 case "A13102":
-                    model._model("MPR", "MPR4x", "MPR-15S-22");
+                    model.SetModel("MPR", "MPR4x", "MPR-15S-22");
                     break;
                 case "A13103":
-                    model._model("MPR", "MPR4x", "MPR-16S-21");
+                    model.SetModel("MPR", "MPR4x", "MPR-16S-21");
                     break;
                 case "A13104":
-                    model._model("MPR", "MPR4x", "MPR-17S-23");
+                    model.SetModel("MPR", "MPR4x", "MPR-17S-23");
                     break;
                 case "A13105":
-                    model._model("MPR", "MPR4x", "MPR-18S-32");
+                    model.SetModel("MPR", "MPR4x", "MPR-18S-32");
                     break;
                 case "A13106":
-                    model._model("MPR", "MPR4x", "MPR-14S-D");
+                    model.SetModel("MPR", "MPR4x", "MPR-14S-D");
                     break;
                 case "A13107":
-                    model._model("MPR", "MPR4x", "MPR-15S-22-D");
+                    model.SetModel("MPR", "MPR4x", "MPR-15S-22-D");
                     break;
                 case "A13108":
-                    model._model("MPR", "MPR4x", "MPR-16S-21-D");
+                    model.SetModel("MPR", "MPR4x", "MPR-16S-21-D");
                     break;
                 case "A13109":
-                    model._model("MPR", "MPR4x", "MPR-17S-23-D");
+                    model.SetModel("MPR", "MPR4x", "MPR-17S-23-D");
                     break;
                 case "A1310A":
-                    model._model("MPR", "MPR4x", "MPR-18S-32-D");
+                    model.SetModel("MPR", "MPR4x", "MPR-18S-32-D");
                     break;
                 case "A10902":
-                    model._model("MPR", "MPR2x", "MPR-25S-22");
+                    model.SetModel("MPR", "MPR2x", "MPR-25S-22");
                     break;
                 case "A10903":
-                    model._model("MPR", "MPR2x", "MPR-26S-21");
+                    model.SetModel("MPR", "MPR2x", "MPR-26S-21");
                     break;
                 case "A10904":
-                    model._model("MPR", "MPR2x", "MPR-27S-23");
+                    model.SetModel("MPR", "MPR2x", "MPR-27S-23");
                     break;
                 case "A10905":
-                    model._model("MPR", "MPR2x", "MPR-28S-32");
+                    model.SetModel("MPR", "MPR2x", "MPR-28S-32");
                     break;
                 case "A10907":
-                    model._model("MPR", "MPR2x", "MPR-26S-21-PM");
+                    model.SetModel("MPR", "MPR2x", "MPR-26S-21-PM");
                     break;
                 case "A1090C":
-                    model._model("MPR", "MPR2x", "MPR-25S-22-D");
+                    model.SetModel("MPR", "MPR2x", "MPR-25S-22-D");
                     break;
                 case "A1090D":
-                    model._model("MPR", "MPR2x", "MPR-26S-21-CT25");
+                    model.SetModel("MPR", "MPR2x", "MPR-26S-21-CT25");
                     break;
                 case "A1090E":
-                    model._model("MPR", "MPR2x", "MPR-26S-21-D");
+                    model.SetModel("MPR", "MPR2x", "MPR-26S-21-D");
                     break;
                 case "A1090F":
-                    model._model("MPR", "MPR2x", "MPR-26S-21-D-CT25");
+                    model.SetModel("MPR", "MPR2x", "MPR-26S-21-D-CT25");
                     break;
                 case "A10910":
-                    model._model("MPR", "MPR2x", "MPR-26S-21-D-PM");
+                    model.SetModel("MPR", "MPR2x", "MPR-26S-21-D-PM");
                     break;
                 case "A10911":
-                    model._model("MPR", "MPR2x", "MPR-27S-23-D");
+                    model.SetModel("MPR", "MPR2x", "MPR-27S-23-D");
                     break;
                 case "A10912":
-                    model._model("MPR", "MPR2x", "MPR-28S-32-D");
+                    model.SetModel("MPR", "MPR2x", "MPR-28S-32-D");
                     break;
                 case "A10603":
-                    model._model("MPR", "MPR3x", "MPR-34S-11");
+                    model.SetModel("MPR", "MPR3x", "MPR-34S-11");
                     break;
                 case "A10605":
-                    model._model("MPR", "MPR3x", "MPR-34S-20");
+                    model.SetModel("MPR", "MPR3x", "MPR-34S-20");
                     break;
                 case "A10606":
-                    model._model("MPR", "MPR3x", "MPR-32S");
+                    model.SetModel("MPR", "MPR3x", "MPR-32S");
                     break;
                 case "A10608":
-                    model._model("MPR", "MPR3x", "MPR-32S-PM");
+                    model.SetModel("MPR", "MPR3x", "MPR-32S-PM");
                     break;
                 case "A1060A":
-                    model._model("MPR", "MPR3x", "MPR-34S-11-PM");
+                    model.SetModel("MPR", "MPR3x", "MPR-34S-11-PM");
                     break;
                 case "A1060C":
-                    model._model("MPR", "MPR3x", "MPR-34S-20-PM");
+                    model.SetModel("MPR", "MPR3x", "MPR-34S-20-PM");
                     break;
                 case "A1060E":
-                    model._model("MPR", "MPR3x", "MPR-34S-11-CT25");
+                    model.SetModel("MPR", "MPR3x", "MPR-34S-11-CT25");
                     break;
                 case "A10702":
-                    model._model("MPR", "MPR4x", "MPR-45S");
+                    model.SetModel("MPR", "MPR4x", "MPR-45S");
                     break;
                 case "A10704":
-                    model._model("MPR", "MPR4x", "MPR-45SE");
+                    model.SetModel("MPR", "MPR4x", "MPR-45SE");
                     break;
                 case "A10706":
-                    model._model("MPR", "MPR4x", "MPR-46S");
+                    model.SetModel("MPR", "MPR4x", "MPR-46S");
                     break;
                 case "A10708":
-                    model._model("MPR", "MPR4x", "MPR-47S-D");
+                    model.SetModel("MPR", "MPR4x", "MPR-47S-D");
                     break;
                 case "A10709":
-                    model._model("MPR", "MPR4x", "MPR-47S");
+                    model.SetModel("MPR", "MPR4x", "MPR-47S");
                     break;
                 case "A1070A":
-                    model._model("MPR", "MPR4x", "MPR-47SE");
+                    model.SetModel("MPR", "MPR4x", "MPR-47SE");
                     break;
                 case "A1070B":
-                    model._model("MPR", "MPR4x", "MPR-42-OGT");
+                    model.SetModel("MPR", "MPR4x", "MPR-42-OGT");
                     break;
                 case "A1070C":
-                    model._model("MPR", "MPR4x", "MPR-42-D-OG");
+                    model.SetModel("MPR", "MPR4x", "MPR-42-D-OG");
                     break;
                 case "A1070D":
-                    model._model("MPR", "MPR4x", "MPR-45S-OG");
+                    model.SetModel("MPR", "MPR4x", "MPR-45S-OG");
                     break;
                 case "A1070E":
-                    model._model("MPR", "MPR4x", "MPR-45S-D-OG");
+                    model.SetModel("MPR", "MPR4x", "MPR-45S-D-OG");
                     break;
                 case "A1070F":
-                    model._model("MPR", "MPR4x", "MPR-46S-OG");
+                    model.SetModel("MPR", "MPR4x", "MPR-46S-OG");
                     break;
                 case "A10710":
-                    model._model("MPR", "MPR4x", "MPR-46S-D-OG");
+                    model.SetModel("MPR", "MPR4x", "MPR-46S-D-OG");
                     break;
                 case "A10711":
-                    model._model("MPR", "MPR4x", "MPR-47S-OG");
+                    model.SetModel("MPR", "MPR4x", "MPR-47S-OG");
                     break;
                 case "A10712":
-                    model._model("MPR", "MPR4x", "MPR-47S-D-OG");
+                    model.SetModel("MPR", "MPR4x", "MPR-47S-D-OG");
                     break;
                 case "A10718":
-                    model._model("MPR", "MPR4x", "MPR-45S-D");
+                    model.SetModel("MPR", "MPR4x", "MPR-45S-D");
                     break;
                 case "A1071A":
-                    model._model("MPR", "MPR4x", "MPR-46S-D");
+                    model.SetModel("MPR", "MPR4x", "MPR-46S-D");
                     break;
                 case "A1071B":
-                    model._model("MPR", "MPR4x", "MPR-47S-CT25");
+                    model.SetModel("MPR", "MPR4x", "MPR-47S-CT25");
                     break;
                 case "A1071C":
-                    model._model("MPR", "MPR4x", "MPR-47S-PM");
+                    model.SetModel("MPR", "MPR4x", "MPR-47S-PM");
                     break;
                 case "A1071D":
-                    model._model("MPR", "MPR4x", "MPR-47S-D-CT25");
+                    model.SetModel("MPR", "MPR4x", "MPR-47S-D-CT25");
                     break;
                 case "A1071E":
-                    model._model("MPR", "MPR4x", "MPR-47S-D-PM");
+                    model.SetModel("MPR", "MPR4x", "MPR-47S-D-PM");
                     break;
                 case "A10730":
-                    model._model("MPR", "MPR4x", "MPR-47S-Class 0,5");
+                    model.SetModel("MPR", "MPR4x", "MPR-47S-Class 0,5");
                     break;
                 case "A10731":
-                    model._model("MPR", "MPR4x", "MPR-46S-L(KEMASIZ)");
+                    model.SetModel("MPR", "MPR4x", "MPR-46S-L(KEMASIZ)");
                     break;
                 case "A10732":
-                    model._model("MPR", "MPR4x", "MPR-47S-L");
+                    model.SetModel("MPR", "MPR4x", "MPR-47S-L");
                     break;
                 case "A11002":
-                    model._model("MPR", "MBS3x", "MPR-32S-M");
+                    model.SetModel("MPR", "MBS3x", "MPR-32S-M");
                     break;
                 case "A11004":
-                    model._model("MPR", "MBS3x", "MPR-34S-11-M");
+                    model.SetModel("MPR", "MBS3x", "MPR-34S-11-M");
                     break;
                 case "A11006":
-                    model._model("MPR", "MBS3x", "MPR-34S-20-M");
+                    model.SetModel("MPR", "MBS3x", "MPR-34S-20-M");
                     break;
                 case "A11101":
-                    model._model("MPR", "Ixvilix3x", "IXVILIX-LCD72-485-IO");
+                    model.SetModel("MPR", "Ixvilix3x", "IXVILIX-LCD72-485-IO");
                     break;
                 case "A11102":
-                    model._model("MPR", "Ixvilix3x", "IXVILIX-LCD72-485");
+                    model.SetModel("MPR", "Ixvilix3x", "IXVILIX-LCD72-485");
                     break;
                 case "A11103":
                     // This code maps to the same model name as the case above it.
-                    model._model("MPR", "Ixvilix3x", "IXVILIX-LCD72-485");
+                    model.SetModel("MPR", "Ixvilix3x", "IXVILIX-LCD72-485");
                     break;
                 case "A11201":
-                    model._model("MPR", "Ixtatix4x", "B-RALLAREX F3N300");
+                    model.SetModel("MPR", "Ixtatix4x", "B-RALLAREX F3N300");
                     break;
                 case "A11202":
-                    model._model("MPR", "Ixtatix4x", "B-RALLAREX F3N400");
+                    model.SetModel("MPR", "Ixtatix4x", "B-RALLAREX F3N400");
                     break;
                 case "A11301":
-                    model._model("MPR", "Ralderel4x", "CALBERIX 412055");
+                    model.SetModel("MPR", "Ralderel4x", "CALBERIX 412055");
                     break;
                 case "A11302":
-                    model._model("MPR", "Ralderel4x", "CALBERIX 412056");
+                    model.SetModel("MPR", "Ralderel4x", "CALBERIX 412056");
                     break;
                 case "A11501":
-                    model._model("MPR", "Lannerel4x", "LANNEREL VELRIVIA LOQ-35R");
+                    model.SetModel("MPR", "Lannerel4x", "LANNEREL VELRIVIA LOQ-35R");
                     break;
                 case "A11502":
-                    model._model("MPR", "Lannerel2x", "LANNEREL VELRIVIA LOQ-14R-11");
+                    model.SetModel("MPR", "Lannerel2x", "LANNEREL VELRIVIA LOQ-14R-11");
                     break;
                 case "A10612":
-                    model._model("MPR", "YSPR3x", "YSPR-34S-11");
+                    model.SetModel("MPR", "YSPR3x", "YSPR-34S-11");
                     break;
                 case "A10723":
-                    model._model("MPR", "YSPR4x", "YSPR-45S");
+                    model.SetModel("MPR", "YSPR4x", "YSPR-45S");
                     break;
 
                 // Unknown codes give a model with all three names null, as does the empty key left
                 // by a constructor that failed before DeviceId was set. Callers must handle null
                 // names.
                 default:
-                    model._model(null, null, null);
+                    model.SetModel(null, null, null);
                     break;
             }
 
