@@ -46,10 +46,10 @@ namespace SQLiteDB.Common
             {
                 using (var db = new SQLiteDatabase())
                 {
-                    var devices = db.GetDataTable("select * from ConfigParameters");
+                    var configParameters = db.GetDataTable("select * from ConfigParameters");
                     // As with devices, each entry is read again by ID. Failed reads (ID still 0)
                     // are left out.
-                    retVal.AddRange(devices.Rows.Cast<DataRow>().Select(item => new ConfigParameter(Convert.ToInt32(item["ID"]))).Where(q => q.ID > 0));
+                    retVal.AddRange(configParameters.Rows.Cast<DataRow>().Select(item => new ConfigParameter(Convert.ToInt32(item["ID"]))).Where(q => q.ID > 0));
                 }
             }
             catch (Exception ex)
