@@ -1,7 +1,6 @@
 using static LogReaderNET.Enums;
 using LogReaderNET.Generic;
 using LogReaderNET.Interfaces;
-using MPR34X_CL.Generic;
 using MPR34X_CL.Model;
 using GALTETOR.Model;
 using SQLiteDB.Entities;
