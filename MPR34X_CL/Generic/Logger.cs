@@ -43,7 +43,7 @@ namespace MPR34X_CL.Generic
         {
             try
             {
-                int index = 0x186A0;
+                int index = 100000;
                 log.Status = LogStatus.OnProgress;
                 LogStatuses[log.LogType] = LogStatus.OnProgress;
                 ResetList(log.LogType);
