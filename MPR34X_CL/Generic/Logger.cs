@@ -66,22 +66,22 @@ namespace MPR34X_CL.Generic
                 }
                 SetRecordIndex(log.LogType, index);
 
-                dynamic frstLogRecord = GetRecordFromDevice(log.LogType, false);
-                index = Convert.ToInt32(frstLogRecord.RecordIndex);
+                dynamic firstLogRecord = GetRecordFromDevice(log.LogType, false);
+                index = Convert.ToInt32(firstLogRecord.RecordIndex);
 
 
 
-                if ((frstLogRecord.START_TIME > log.StartDate))
+                if ((firstLogRecord.START_TIME > log.StartDate))
                 {
                     logger.Warn("Ilk log tarihi istenen araliktan buyuk");
                     logger.Warn("Dolayisiyla ilk log tarihi");
-                    log.StartDate = frstLogRecord.START_TIME;
+                    log.StartDate = firstLogRecord.START_TIME;
                 }
 
 
 
 
-                if ((log.EndDate < frstLogRecord.START_TIME))
+                if ((log.EndDate < firstLogRecord.START_TIME))
                 {
                     logger.Info("Aranan Tarih Ilk Log Tarihinden Küçük..");
                     Console.WriteLine("Aranan Tarih Ilk Log Tarihinden Küçük..");
