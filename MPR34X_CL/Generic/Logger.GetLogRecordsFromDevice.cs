@@ -10,11 +10,11 @@ namespace MPR34X_CL.Generic
         #region GetLogRecordsFromDevice
         private void GetLogRecordsFromDevice(LogType logType, DateTime start, DateTime end)
         {
-            rIndex = ApproximateLog(logType, end, -1, -1);
+            _recordIndex = ApproximateLog(logType, end, -1, -1);
 
-            if (rIndex >= 0)
+            if (_recordIndex >= 0)
             {
-                SetRecordIndex(logType, rIndex);
+                SetRecordIndex(logType, _recordIndex);
 
                 dynamic rec = GetRecordFromDevice(logType, false);
 
@@ -28,19 +28,19 @@ namespace MPR34X_CL.Generic
 
                     logger.Info("Record =" + rec.END_TIME);
 
-                    if (rec.RecordIndex < rIndex)
+                    if (rec.RecordIndex < _recordIndex)
                     {
-                        SetRecordIndex(logType, rIndex);
+                        SetRecordIndex(logType, _recordIndex);
                     }
                     else
                     {
                         if (rec.END_TIME <= end && rec.END_TIME >= start)
                         {
                             AddRecord2List(logType, rec);
-                            rIndex = Convert.ToInt32(rec.RecordIndex);
+                            _recordIndex = Convert.ToInt32(rec.RecordIndex);
                         }
 
-                        if ((rec.END_TIME < start && rec.RecordIndex >= rIndex) || (rec.START_TIME == start && rec.RecordIndex == rIndex)) break;
+                        if ((rec.END_TIME < start && rec.RecordIndex >= _recordIndex) || (rec.START_TIME == start && rec.RecordIndex == _recordIndex)) break;
                     }
                 }
             }

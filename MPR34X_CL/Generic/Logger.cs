@@ -12,7 +12,7 @@ namespace MPR34X_CL.Generic
 {
     public partial class Logger : IDeviceLogger, IDisposable
     {
-        private int rIndex;
+        private int _recordIndex;
         private nint _handle;
         private int DeviceID;
         private ushort Delay;
