@@ -665,27 +665,27 @@ namespace MPR34X_CL.Generic
             try
             {
                 double intervalTime = 0;
-                using (var devInfo = ReadRecordSettings())
+                using (var recordSettings = ReadRecordSettings())
                 {
                     switch (logType)
                     {
                         case Common.Enums.LogType.VoltageRecord:
-                            intervalTime = devInfo.VoltageRecordTime.TotalMinutes;
+                            intervalTime = recordSettings.VoltageRecordTime.TotalMinutes;
                             break;
                         case Common.Enums.LogType.PowerRecord:
-                            intervalTime = devInfo.PowerRecordTime.TotalMinutes;
+                            intervalTime = recordSettings.PowerRecordTime.TotalMinutes;
                             break;
                         case Common.Enums.LogType.CurrentRecord:
-                            intervalTime = devInfo.CurrentRecordTime.TotalMinutes;
+                            intervalTime = recordSettings.CurrentRecordTime.TotalMinutes;
                             break;
                         case Common.Enums.LogType.THDRecord:
-                            intervalTime = devInfo.ThdRecordTime.TotalMinutes;
+                            intervalTime = recordSettings.ThdRecordTime.TotalMinutes;
                             break;
                         case Common.Enums.LogType.ProfileRecord:
-                            intervalTime = devInfo.ProfileRecordTime.TotalMinutes;
+                            intervalTime = recordSettings.ProfileRecordTime.TotalMinutes;
                             break;
                         case Common.Enums.LogType.TemperatureRecord:
-                            intervalTime = devInfo.TemperatureRecordTime.TotalMinutes;
+                            intervalTime = recordSettings.TemperatureRecordTime.TotalMinutes;
                             break;
                     }
                 }
