@@ -45,37 +45,37 @@ namespace MPR34X_CL.Generic
                 {
 
                     ushort startRef;
-                    ushort[] a;
+                    ushort[] readValues;
 
                     switch (logType)
                     {
                         case LogType.VoltageRecord:
                             startRef = 25001;
-                            a = new ushort[54]; // 12+18+18+6 (54 registers[=108bytes])  
+                            readValues = new ushort[54]; // 12+18+18+6 (54 registers[=108bytes])  
                             break;
                         case LogType.PowerRecord:
                             startRef = 26001;
-                            a = new ushort[64]; // 12+24+24+4 (64 registers[=128bytes])
+                            readValues = new ushort[64]; // 12+24+24+4 (64 registers[=128bytes])
                             break;
                         case LogType.CurrentRecord:
                             startRef = 24001;
-                            a = new ushort[30]; // 12+18 (30 registers[=60bytes]) 
+                            readValues = new ushort[30]; // 12+18 (30 registers[=60bytes]) 
                             break;
                         case LogType.THDRecord:
                             startRef = 27001;
-                            a = new ushort[60]; // 12+18+18+12 (60 registers[=120bytes]) 
+                            readValues = new ushort[60]; // 12+18+18+12 (60 registers[=120bytes]) 
                             break;
                         case LogType.ProfileRecord:
                             startRef = 23001;
-                            a = new ushort[28];  // 28 registers[=56bytes]
+                            readValues = new ushort[28];  // 28 registers[=56bytes]
                             break;
                         case LogType.TemperatureRecord:
                             startRef = 28001;
-                            a = new ushort[30];  // 30 registers[=60bytes]
+                            readValues = new ushort[30];  // 30 registers[=60bytes]
                             break;
                         case LogType.EventRecord:
                             startRef = 8017;
-                            a = new ushort[19];  // 19 registers[=38bytes]
+                            readValues = new ushort[19];  // 19 registers[=38bytes]
                             break;
                         default:
                             return null;
@@ -83,13 +83,13 @@ namespace MPR34X_CL.Generic
 
                     // The array length is also the register count, so each buffer holds exactly
                     // one record block.
-                    ushort rslt = ReadMultipleRegisters(startRef, a, (ushort)a.Length);
+                    ushort rslt = ReadMultipleRegisters(startRef, readValues, (ushort)readValues.Length);
                     if (rslt == 0)
                     {
                         // Bound at run time: the record type must expose RecordIndex and Save. If
                         // this returns null, the member calls below throw and the catch returns
                         // null.
-                        dynamic log = SetModbus2Class(logType, a);
+                        dynamic log = SetModbus2Class(logType, readValues);
 
                         Logger.logger.Info(log.ToString() + "  Record Index = " + log.RecordIndex);
                         Console.WriteLine(log.ToString());
