@@ -89,18 +89,18 @@ namespace MPR34X_CL.Generic
                         // Bound at run time: the record type must expose RecordIndex and Save. If
                         // this returns null, the member calls below throw and the catch returns
                         // null.
-                        dynamic log = SetModbus2Class(logType, readValues);
+                        dynamic record = SetModbus2Class(logType, readValues);
 
-                        Logger.logger.Info(log.ToString() + "  Record Index = " + log.RecordIndex);
-                        Console.WriteLine(log.ToString());
+                        Logger.logger.Info(record.ToString() + "  Record Index = " + record.RecordIndex);
+                        Console.WriteLine(record.ToString());
 
                         // An estimate is still logged and returned, only not saved.
                         if (!isApproximation)
                         {
-                            log.Save();
+                            record.Save();
                         }
 
-                        return log;
+                        return record;
                     }
                     else
                     {
