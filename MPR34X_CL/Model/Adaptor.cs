@@ -124,8 +124,8 @@ namespace MPR34X_CL.Model
 
         public void ReadLog(List<LogReaderNET.Enums.LogType> logTypes, DateTime startDate, DateTime endDate)
         {
-            var convetedLogType = logTypes.Select(LogTypeConverter).ToList();
-            _device.ReadLog(convetedLogType, startDate, endDate);
+            var convertedLogTypes = logTypes.Select(LogTypeConverter).ToList();
+            _device.ReadLog(convertedLogTypes, startDate, endDate);
         }
 
         public void StopLog(LogReaderNET.Enums.LogType logType)
