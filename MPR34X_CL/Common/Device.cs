@@ -60,7 +60,7 @@ namespace MPR34X_CL.Common
                 {
                     // Nullable .Value throws when the entry lacks the port or serial settings for
                     // its connection type.
-                    return this.log = this.ConnectionType == ConnectionType.TcpIp ? (IDeviceLogger)new LOG.Logger(this._entityItem.ID, this._entityItem.Nad, this._entityItem.HostIP, this._entityItem.TcpPort.Value) : new LOG.Logger(this._entityItem.ID, this._entityItem.Nad, this._entityItem.ComPort.Value, this._entityItem.BaudRate.Value, this._entityItem.DataBits.Value, this._entityItem.StopBit.Value, this._entityItem.Parity.Value);
+                    return this.log = this.ConnectionType == ConnectionType.TcpIp ? new LOG.Logger(this._entityItem.ID, this._entityItem.Nad, this._entityItem.HostIP, this._entityItem.TcpPort.Value) : new LOG.Logger(this._entityItem.ID, this._entityItem.Nad, this._entityItem.ComPort.Value, this._entityItem.BaudRate.Value, this._entityItem.DataBits.Value, this._entityItem.StopBit.Value, this._entityItem.Parity.Value);
                 }
                 return null;
             }
@@ -111,7 +111,7 @@ namespace MPR34X_CL.Common
             catch (Exception ex)
             {
 				logger.Error(ex);
-				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + (object)ex.Message);
+				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
             }
         }
 
@@ -124,7 +124,7 @@ namespace MPR34X_CL.Common
             catch (Exception ex)
             {
 				logger.Error(ex);
-				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + (object)ex.Message);
+				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
             }
         }
 
@@ -151,7 +151,7 @@ namespace MPR34X_CL.Common
             catch (Exception ex)
             {
 				logger.Error(ex);
-				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + (object)ex.Message);
+				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
                 return false;
             }
             finally
@@ -173,7 +173,7 @@ namespace MPR34X_CL.Common
             catch (Exception ex)
             {
 				logger.Error(ex);
-				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + (object)ex.Message);
+				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
             }
             return num;
         }
@@ -190,8 +190,8 @@ namespace MPR34X_CL.Common
             catch (Exception ex)
             {
 				logger.Error(ex);
-				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + (object)ex.Message);
-                return (Dictionary<Enums.LogType, int>)null;
+				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
+                return null;
             }
         }
 
@@ -204,9 +204,9 @@ namespace MPR34X_CL.Common
             catch (Exception ex)
             {
 				logger.Error(ex);
-				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + (object)ex.Message);
+				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
             }
-            return (Dictionary<Enums.LogType, LogStatus>)null;
+            return null;
         }
 
         public void ReadLog(List<Enums.LogType> logTypes, DateTime startDate, DateTime endDate)
@@ -217,18 +217,18 @@ namespace MPR34X_CL.Common
                 // RecordSettings is enabled, and unlisted types are dropped. Example:
                 // [EventRecord, PowerRecord, THDRecord] with only ThdEnable set gives
                 // [EventRecord, THDRecord].
-                List<Enums.LogType> logTypes1 = logTypes.Where<Enums.LogType>((Func<Enums.LogType, bool>)(logType =>
+                List<Enums.LogType> logTypes1 = logTypes.Where<Enums.LogType>(logType =>
                 {
                     if (logType != Enums.LogType.EventRecord && (logType != Enums.LogType.CurrentRecord || !this.RecordSettings.CurrentEnable) && ((logType != Enums.LogType.PowerRecord || !this.RecordSettings.PowerEnable) && ((logType != Enums.LogType.ProfileRecord || !this.RecordSettings.ProfileEnable) && ((logType != Enums.LogType.THDRecord || !this.RecordSettings.ThdEnable) && ((logType != Enums.LogType.VoltageRecord || !this.RecordSettings.VoltageEnable) && (logType != Enums.LogType.TemperatureRecord || !this.RecordSettings.TemperatureEnable))))))
                         return false;
                     return true;
-                })).ToList<Enums.LogType>();
+                }).ToList<Enums.LogType>();
                 this.Log.ReadLog(logTypes1, startDate, endDate);
             }
             catch (Exception ex)
             {
 				logger.Error(ex);
-				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + (object)ex.Message);
+				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
             }
         }
 
@@ -241,7 +241,7 @@ namespace MPR34X_CL.Common
             catch (Exception ex)
             {
 				logger.Error(ex);
-				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + (object)ex.Message);
+				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
             }
         }
 
@@ -251,19 +251,19 @@ namespace MPR34X_CL.Common
             {
                 // No result set, or an empty one, yields null rather than an empty list.
                 if (this.Log == null || this.Log.Results == null || (!this.log.Results.ContainsKey(logType) || this.log.Results[logType] == null) || this.log.Results[logType].Count == 0)
-                    return (List<object>)null;
+                    return null;
                 // Records are ordered by END_TIME through dynamic binding, so every stored object
                 // must expose that member. A record without it ends in the catch, which returns
                 // null.
                 if (this.Log != null)
-                    return this.Log.Results.FirstOrDefault<KeyValuePair<Enums.LogType, SortedList<DateTime, object>>>((Func<KeyValuePair<Enums.LogType, SortedList<DateTime, object>>, bool>)(q => q.Key == logType)).Value.Values.OrderBy<object, object>(q => ((dynamic)q).END_TIME).ToList<object>();
-                return (List<object>)null;
+                    return this.Log.Results.FirstOrDefault<KeyValuePair<Enums.LogType, SortedList<DateTime, object>>>(q => q.Key == logType).Value.Values.OrderBy<object, object>(q => ((dynamic)q).END_TIME).ToList<object>();
+                return null;
             }
             catch (Exception ex)
             {
 				logger.Error(ex);
-				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + (object)ex.Message);
-                return (List<object>)null;
+				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
+                return null;
             }
         }
 
@@ -289,7 +289,7 @@ namespace MPR34X_CL.Common
                 this.log.Dispose();
             }
             this.Dispose(true);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
 
         ~Device()

@@ -17,7 +17,7 @@ namespace MPR34X_CL.Common
         public void Dispose()
         {
             this.Dispose(true);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
 
         ~Helper()
@@ -92,7 +92,7 @@ namespace MPR34X_CL.Common
 				catch (Exception ex)
 				{
 					logger.Error(ex);
-					Console.WriteLine("ex: " + (object)ex.Message);
+					Console.WriteLine("ex: " + ex.Message);
 				}
 				return eventType1;
 			}
@@ -125,7 +125,7 @@ namespace MPR34X_CL.Common
 							int result2;
 							string str2 = string.Empty;
 							string str3 = string.Empty;
-							if (int.TryParse(str1.Substring(0, 2), NumberStyles.HexNumber, (IFormatProvider)null, out result1))
+							if (int.TryParse(str1.Substring(0, 2), NumberStyles.HexNumber, null, out result1))
 							{
 								str2 = this.PhaseSelector(result1);
 								// A byte above 15 yields "POR", which gets no prefix. A high "POR"
@@ -133,7 +133,7 @@ namespace MPR34X_CL.Common
 								if (str2 != string.Empty && str2 != "POR")
 									str2 = "H" + str2;
 							}
-							if (int.TryParse(str1.Substring(2, 2), NumberStyles.HexNumber, (IFormatProvider)null, out result2))
+							if (int.TryParse(str1.Substring(2, 2), NumberStyles.HexNumber, null, out result2))
 							{
 								str3 = this.PhaseSelector(result2);
 								if (str3 != string.Empty && str3 != "POR" && str2 != "POR")
@@ -166,7 +166,7 @@ namespace MPR34X_CL.Common
 				catch (Exception ex)
 				{
 					logger.Error(ex);
-					Console.WriteLine("ex: " + (object)ex.Message);
+					Console.WriteLine("ex: " + ex.Message);
 				}
 				return str;
 			}
@@ -238,7 +238,7 @@ namespace MPR34X_CL.Common
 				catch (Exception ex)
 				{
 					logger.Error(ex);
-					Console.WriteLine("ex: " + (object)ex.Message);
+					Console.WriteLine("ex: " + ex.Message);
 				}
 				return str;
 			}
@@ -288,13 +288,13 @@ namespace MPR34X_CL.Common
 							switch (eventParameter)
 							{
 								case (uint)Enums.EventParameter.EventParameter_Alarm:
-									eventParameter1 = Convert.ToString((object)Enums.EventParameter.EventParameter_Alarm);
+									eventParameter1 = Convert.ToString(Enums.EventParameter.EventParameter_Alarm);
 									break;
 								case (uint)Enums.EventParameter.EventParameter_Reset:
-									eventParameter1 = Convert.ToString((object)Enums.EventParameter.EventParameter_Reset);
+									eventParameter1 = Convert.ToString(Enums.EventParameter.EventParameter_Reset);
 									break;
 								default:
-									eventParameter1 = Convert.ToString((object)Enums.EventParameter.EventParameter_None);
+									eventParameter1 = Convert.ToString(Enums.EventParameter.EventParameter_None);
 									break;
 							}
 							break;
@@ -303,7 +303,7 @@ namespace MPR34X_CL.Common
 				catch (Exception ex)
 				{
 					logger.Error(ex);
-					Console.WriteLine("ex: " + (object)ex.Message);
+					Console.WriteLine("ex: " + ex.Message);
 				}
 				return eventParameter1.ToString();
 			}
@@ -321,7 +321,7 @@ namespace MPR34X_CL.Common
 			public void Dispose()
 			{
 				this.Dispose(true);
-				GC.SuppressFinalize((object)this);
+				GC.SuppressFinalize(this);
 			}
 
 			~Converters()

@@ -45,10 +45,10 @@ namespace MPR34X_CL.Entities
                     // Float pairs are passed with the higher register first (11, 10), the opposite
                     // of the integer pairs above. Swapping them changes the decoded value. High
                     // and Low are rounded to 1 place, HighValue and LowValue to 3.
-                    this.High = Math.Round((double)dec.TwoUShortToFloat(buf[11], buf[10]), 1);
-                    this.Low = Math.Round((double)dec.TwoUShortToFloat(buf[13], buf[12]), 1);
-                    this.HighValue = Math.Round((double)dec.TwoUShortToFloat(buf[15], buf[14]), 3);
-                    this.LowValue = Math.Round((double)dec.TwoUShortToFloat(buf[17], buf[16]), 3);
+                    this.High = Math.Round(dec.TwoUShortToFloat(buf[11], buf[10]), 1);
+                    this.Low = Math.Round(dec.TwoUShortToFloat(buf[13], buf[12]), 1);
+                    this.HighValue = Math.Round(dec.TwoUShortToFloat(buf[15], buf[14]), 3);
+                    this.LowValue = Math.Round(dec.TwoUShortToFloat(buf[17], buf[16]), 3);
                 }
                 // The index is a single 16-bit register here, not a pair as in CurrentRecord.
                 this.RecordIndex = buf[18];
