@@ -138,13 +138,13 @@ namespace MPR34X_CL.Common
             {
                 using (DBConnect dbConnect = new DBConnect())
                 {
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("VoltageRecords"), this.Log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("PowerRecords"), this.Log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("CurrentRecords"), this.Log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("THDRecords"), this.Log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("ProfileRecords"), this.Log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("EventRecords"), this.Log.SerialNumber);
-                    dbConnect.DeleteDeviceDatabyTableName(string.Concat("TemperatureRecords"), this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName("VoltageRecords", this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName("PowerRecords", this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName("CurrentRecords", this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName("THDRecords", this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName("ProfileRecords", this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName("EventRecords", this.Log.SerialNumber);
+                    dbConnect.DeleteDeviceDatabyTableName("TemperatureRecords", this.Log.SerialNumber);
                 }
                 return true;
             }
