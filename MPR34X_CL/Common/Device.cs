@@ -217,13 +217,13 @@ namespace MPR34X_CL.Common
                 // RecordSettings is enabled, and unlisted types are dropped. Example:
                 // [EventRecord, PowerRecord, THDRecord] with only ThdEnable set gives
                 // [EventRecord, THDRecord].
-                List<Enums.LogType> logTypes1 = logTypes.Where<Enums.LogType>(logType =>
+                List<Enums.LogType> enabledLogTypes = logTypes.Where<Enums.LogType>(logType =>
                 {
                     if (logType != Enums.LogType.EventRecord && (logType != Enums.LogType.CurrentRecord || !this.RecordSettings.CurrentEnable) && ((logType != Enums.LogType.PowerRecord || !this.RecordSettings.PowerEnable) && ((logType != Enums.LogType.ProfileRecord || !this.RecordSettings.ProfileEnable) && ((logType != Enums.LogType.THDRecord || !this.RecordSettings.ThdEnable) && ((logType != Enums.LogType.VoltageRecord || !this.RecordSettings.VoltageEnable) && (logType != Enums.LogType.TemperatureRecord || !this.RecordSettings.TemperatureEnable))))))
                         return false;
                     return true;
                 }).ToList<Enums.LogType>();
-                this.Log.ReadLog(logTypes1, startDate, endDate);
+                this.Log.ReadLog(enabledLogTypes, startDate, endDate);
             }
             catch (Exception ex)
             {
