@@ -165,17 +165,17 @@ namespace MPR34X_CL.Common
         /// </summary>
         public int ApproximateRecords(Enums.LogType logType, DateTime startDate, DateTime endDate)
         {
-            int num = -1;
+            int count = -1;
             try
             {
-                num = this.Log.ApproximateRecords(logType, startDate, endDate);
+                count = this.Log.ApproximateRecords(logType, startDate, endDate);
             }
             catch (Exception ex)
             {
 				logger.Error(ex);
 				Console.WriteLine(this.GetType().FullName + "." + MethodBase.GetCurrentMethod().Name + "() - ex: " + ex.Message);
             }
-            return num;
+            return count;
         }
 
         /// <summary>
