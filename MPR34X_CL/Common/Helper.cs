@@ -120,30 +120,30 @@ namespace MPR34X_CL.Common
 							// Four hex digits, where the high byte is the H phase mask and the low
 							// byte the L mask. Example: 0x0301 gives "H12,L1" and 0x0003 gives
 							// "L12".
-							string str1 = eventSource.ToString("X4");
-							int result1;
-							int result2;
-							string str2 = string.Empty;
-							string str3 = string.Empty;
-							if (int.TryParse(str1.Substring(0, 2), NumberStyles.HexNumber, null, out result1))
+							string hex = eventSource.ToString("X4");
+							int highMask;
+							int lowMask;
+							string high = string.Empty;
+							string low = string.Empty;
+							if (int.TryParse(hex.Substring(0, 2), NumberStyles.HexNumber, null, out highMask))
 							{
-								str2 = this.PhaseSelector(result1);
+								high = this.PhaseSelector(highMask);
 								// A byte above 15 yields "POR", which gets no prefix. A high "POR"
 								// also leaves the low mask unprefixed.
-								if (str2 != string.Empty && str2 != "POR")
-									str2 = "H" + str2;
+								if (high != string.Empty && high != "POR")
+									high = "H" + high;
 							}
-							if (int.TryParse(str1.Substring(2, 2), NumberStyles.HexNumber, null, out result2))
+							if (int.TryParse(hex.Substring(2, 2), NumberStyles.HexNumber, null, out lowMask))
 							{
-								str3 = this.PhaseSelector(result2);
-								if (str3 != string.Empty && str3 != "POR" && str2 != "POR")
+								low = this.PhaseSelector(lowMask);
+								if (low != string.Empty && low != "POR" && high != "POR")
 								{
-									str3 = "L" + str3;
-									if (str2 != string.Empty)
-										str3 = "," + str3;
+									low = "L" + low;
+									if (high != string.Empty)
+										low = "," + low;
 								}
 							}
-							str = str2 + str3;
+							str = high + low;
 							break;
 						case Enums.EventType.Time:
 						case Enums.EventType.Setup:
