@@ -17,16 +17,16 @@ namespace MPR34X_CL.Generic
             // Six 32-bit counters, each built from two consecutive registers, so buf needs at
             // least 12 elements. Unlike the settings classes there is no try/catch here: a short
             // buffer throws IndexOutOfRangeException out of the constructor.
-            using (var enc = new Decoder())
+            using (var dec = new Decoder())
             {
                 // Pairs are consumed in order: voltage, power, current, THD, profile, temperature.
                 // Changing the order shifts every later counter.
-                VoltageIndex = enc.TwoUShortToUInt(buf[0], buf[1]);
-                PowerIndex = enc.TwoUShortToUInt(buf[2], buf[3]);
-                CurrentIndex = enc.TwoUShortToUInt(buf[4], buf[5]);
-                THDIndex = enc.TwoUShortToUInt(buf[6], buf[7]);
-                ProfileIndex = enc.TwoUShortToUInt(buf[8], buf[9]);
-                TemperatureIndex = enc.TwoUShortToUInt(buf[10], buf[11]);
+                VoltageIndex = dec.TwoUShortToUInt(buf[0], buf[1]);
+                PowerIndex = dec.TwoUShortToUInt(buf[2], buf[3]);
+                CurrentIndex = dec.TwoUShortToUInt(buf[4], buf[5]);
+                THDIndex = dec.TwoUShortToUInt(buf[6], buf[7]);
+                ProfileIndex = dec.TwoUShortToUInt(buf[8], buf[9]);
+                TemperatureIndex = dec.TwoUShortToUInt(buf[10], buf[11]);
             }
         }
         #endregion
