@@ -68,8 +68,8 @@ namespace MPR34X_CL.Generic
                 // construction.
                 using (Decoder decoder = new Decoder())
                 {
-                    string deviceIdVersion = Convert.ToUInt16(buf[1]).ToString("X4");
-                    DeviceId = Convert.ToUInt16(buf[0]).ToString("X4"); // len = 4
+                    string deviceIdVersion = buf[1].ToString("X4");
+                    DeviceId = buf[0].ToString("X4"); // len = 4
                     // A ushort formatted with "X4" is always four characters, so this keeps only
                     // the high byte of register 1 as two hex digits. For example, buf[1] = 0x0203
                     // gives "02", and the low byte is dropped.
