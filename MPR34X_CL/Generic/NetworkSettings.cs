@@ -155,16 +155,16 @@ namespace MPR34X_CL.Generic
         /// and gives TimeSpan.Zero. RecordSettings.TimeCalculator works differently: it maps a code
         /// table, not raw minutes.
         /// </summary>
-        private TimeSpan TimeCalculator(ushort timeEnum)
+        private TimeSpan TimeCalculator(ushort minutes)
         {
             try
             {
-                switch (timeEnum)
+                switch (minutes)
                 {
                     case UInt16.MaxValue: //65535
                         return new TimeSpan();
                     default:
-                        return new TimeSpan(0, timeEnum, 0);
+                        return new TimeSpan(0, minutes, 0);
                 }
 
             }
