@@ -54,16 +54,16 @@ namespace GALTETOR.Entities
 
 				// Rounded to two decimals with banker's rounding, e.g. 0.125 becomes 0.12 and
 				// 12.3456 becomes 12.35.
-				this.ImWh = Math.Round((double)decoder.TwoUShortToFloat(buf[7], buf[6]), 2);
-				this.ExWh = Math.Round((double)decoder.TwoUShortToFloat(buf[9], buf[8]), 2);
-				this.ImIndVARh = Math.Round((double)decoder.TwoUShortToFloat(buf[11], buf[10]), 2);
-				this.ExIndVARh = Math.Round((double)decoder.TwoUShortToFloat(buf[13], buf[12]), 2);
-				this.ExCapVARh = Math.Round((double)decoder.TwoUShortToFloat(buf[15], buf[14]), 2);
-				this.ImCapVARh = Math.Round((double)decoder.TwoUShortToFloat(buf[17], buf[16]), 2);
-				this.ImVAh = Math.Round((double)decoder.TwoUShortToFloat(buf[19], buf[18]), 2);
-				this.ExVAh = Math.Round((double)decoder.TwoUShortToFloat(buf[21], buf[20]), 2);
-				this.GenImWh = Math.Round((double)decoder.TwoUShortToFloat(buf[23], buf[22]), 2);
-				this.GenExWh = Math.Round((double)decoder.TwoUShortToFloat(buf[25], buf[24]), 2);
+				this.ImWh = Math.Round(decoder.TwoUShortToFloat(buf[7], buf[6]), 2);
+				this.ExWh = Math.Round(decoder.TwoUShortToFloat(buf[9], buf[8]), 2);
+				this.ImIndVARh = Math.Round(decoder.TwoUShortToFloat(buf[11], buf[10]), 2);
+				this.ExIndVARh = Math.Round(decoder.TwoUShortToFloat(buf[13], buf[12]), 2);
+				this.ExCapVARh = Math.Round(decoder.TwoUShortToFloat(buf[15], buf[14]), 2);
+				this.ImCapVARh = Math.Round(decoder.TwoUShortToFloat(buf[17], buf[16]), 2);
+				this.ImVAh = Math.Round(decoder.TwoUShortToFloat(buf[19], buf[18]), 2);
+				this.ExVAh = Math.Round(decoder.TwoUShortToFloat(buf[21], buf[20]), 2);
+				this.GenImWh = Math.Round(decoder.TwoUShortToFloat(buf[23], buf[22]), 2);
+				this.GenExWh = Math.Round(decoder.TwoUShortToFloat(buf[25], buf[24]), 2);
 			}
 
 			// Drops the seconds so both times sit on whole minutes, e.g. 10:15:07 becomes

@@ -200,7 +200,7 @@ namespace GALTETOR.Generic
                 // dt. The start is exclusive and the end inclusive, so a dt equal to one record's
                 // END_TIME counts for that record only. Any failure, such as a lookup error on
                 // Results, yields 0.
-                return Results[logType].Count(q => ((dynamic)q).END_TIME.Subtract(RecordSetting.VoltageRecordTime) < dt && dt <= ((dynamic)q).END_TIME);
+                return Results[logType].Count(q => q.END_TIME.Subtract(RecordSetting.VoltageRecordTime) < dt && dt <= q.END_TIME);
             }
             catch (Exception ex)
             {
