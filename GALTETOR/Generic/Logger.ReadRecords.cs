@@ -12,21 +12,19 @@ namespace GALTETOR.Generic
     {
         private void ReadRecords(QueuedLog log)
         {
-            var tgstart = log.StartDate;
-            var tgend = log.EndDate;
             try
             {
                 log.Status = LogStatus.OnProgress;
                 LogStatuses[log.LogType] = LogStatus.OnProgress;
                 ResetList(log.LogType);
                 GetRecordsFromDB(log);
-                SetLogTime(log.LogType, tgend);
+                SetLogTime(log.LogType, log.EndDate);
 
-                var StartTime = tgend;
+                var StartTime = log.EndDate;
                 bool Reset = false;
                 int Loop = 0;
                 dynamic pr = null;
-                while (!_abortFlag && StartTime > tgstart && _isAutoRead)
+                while (!_abortFlag && StartTime > log.StartDate && _isAutoRead)
                 {
                     if (log.LogType != LogType.EventRecord)
                     {
