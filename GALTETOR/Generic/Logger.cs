@@ -324,9 +324,9 @@ namespace GALTETOR.Generic
         {
             try
             {
-                using (var dbConenction = new DBConnect())
+                using (var dbConnection = new DBConnect())
                 {
-                    var dtRecords = dbConenction.GetValues(SerialNumber, GetLogTableName(log.LogType), log.StartDate, log.EndDate);
+                    var dtRecords = dbConnection.GetValues(SerialNumber, GetLogTableName(log.LogType), log.StartDate, log.EndDate);
                     if (dtRecords == null || dtRecords.Rows.Count <= 0)
                         return;
 
