@@ -297,18 +297,18 @@ namespace GALTETOR.Generic
             {
                 lock (_logQ)
                 {
-                    var deletedItems = new Queue<QueuedLog>();
+                    var keptItems = new Queue<QueuedLog>();
                     foreach (var qItem in _logQ.ToList().Select(item => _logQ.Dequeue()).Where(qItem => qItem.LogType != logType))
                     {
-                        deletedItems.Enqueue(qItem);
+                        keptItems.Enqueue(qItem);
                     }
 
                     if (LogStatuses.Any() && LogStatuses.ContainsKey(logType) && LogStatuses[logType] == LogStatus.OnProgress)
                         _abortFlag = true;
 
-                    foreach (var itm in deletedItems.ToList())
+                    foreach (var itm in keptItems.ToList())
                     {
-                        _logQ.Enqueue(deletedItems.Dequeue());
+                        _logQ.Enqueue(keptItems.Dequeue());
                     }
                 }
             }
