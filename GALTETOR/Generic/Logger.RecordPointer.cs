@@ -76,10 +76,10 @@ namespace GALTETOR.Generic
                 {
                     ushort regAddr = 0;
 
-                    ushort[] times = new ushort[2];
+                    ushort[] registerValues = new ushort[2];
 
-                    times[0] = Convert.ToUInt16((uint)recordIndex / 0x10000);
-                    times[1] = Convert.ToUInt16((uint)recordIndex % 0x10000);
+                    registerValues[0] = Convert.ToUInt16((uint)recordIndex / 0x10000);
+                    registerValues[1] = Convert.ToUInt16((uint)recordIndex % 0x10000);
 
                     switch (logType)
                     {
@@ -95,7 +95,7 @@ namespace GALTETOR.Generic
                     }
 
 
-                    if (modbus.WriteMultipleRegisters(regAddr, times, times.Count()) == 0)
+                    if (modbus.WriteMultipleRegisters(regAddr, registerValues, registerValues.Count()) == 0)
                     {
                         rtnFlag = true;
 
