@@ -33,8 +33,8 @@ namespace GALTETOR.Generic
                     SetLogTime(log.LogType, log.EndDate);
 
 
-                dynamic oluk = GetRecordFromDevice(log.LogType);
-                recordIndex = oluk.RecordIndex;
+                dynamic newestRecord = GetRecordFromDevice(log.LogType);
+                recordIndex = newestRecord.RecordIndex;
 
                 while (!_abortFlag && endTime > log.StartDate && _isAutoRead)
                 {
