@@ -13,7 +13,7 @@ namespace GALTETOR.Generic
         private void ReadRecordsNewVersion(QueuedLog log)
         {
             uint recordIndex = 0;
-            bool asc = true;
+            bool jump = true;
 
             DateTime endTime = log.EndDate;
 
@@ -43,11 +43,11 @@ namespace GALTETOR.Generic
                     {
                         if (recordIndex == 0) break;
                         recordIndex--;
-                        asc = true;
+                        jump = true;
                         continue;
                     }
 
-                    if (asc)
+                    if (jump)
                         SetRecordIndex(log.LogType, recordIndex);
 
                     dynamic dynamicLOG = GetRecordFromDevice(log.LogType);
@@ -57,7 +57,7 @@ namespace GALTETOR.Generic
                         {
                             if (recordIndex == 0) break;
                             recordIndex--;
-                            asc = true;
+                            jump = true;
                             continue;
                         }
 
@@ -82,7 +82,7 @@ namespace GALTETOR.Generic
                         }
                     }
 
-                    asc = false;
+                    jump = false;
                 }
 
                 _abortFlag = false;
