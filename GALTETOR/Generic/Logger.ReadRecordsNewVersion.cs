@@ -50,10 +50,10 @@ namespace GALTETOR.Generic
                     if (jump)
                         SetRecordIndex(log.LogType, recordIndex);
 
-                    dynamic dynamicLOG = GetRecordFromDevice(log.LogType);
-                    using (dynamicLOG)
+                    dynamic record = GetRecordFromDevice(log.LogType);
+                    using (record)
                     {
-                        if (dynamicLOG == null)
+                        if (record == null)
                         {
                             if (recordIndex == 0) break;
                             recordIndex--;
@@ -61,19 +61,19 @@ namespace GALTETOR.Generic
                             continue;
                         }
 
-                        endTime = dynamicLOG.END_TIME;
-                        recordIndex = dynamicLOG.RecordIndex - 1;
+                        endTime = record.END_TIME;
+                        recordIndex = record.RecordIndex - 1;
 
-                        if (dynamicLOG.END_TIME > new DateTime(2100, 1, 1) && dynamicLOG.START_TIME > new DateTime(2100, 1, 1))
+                        if (record.END_TIME > new DateTime(2100, 1, 1) && record.START_TIME > new DateTime(2100, 1, 1))
                         {
                             Console.WriteLine("2100 tarihli kayit geldigi icin okuma birakildi");
                             break;
                         }
-                        if ((dynamicLOG.START_TIME >= log.StartDate && dynamicLOG.START_TIME <= log.EndDate)
-                            || (dynamicLOG.END_TIME >= log.StartDate && dynamicLOG.END_TIME <= log.EndDate)
-                            || (dynamicLOG.START_TIME <= log.StartDate && dynamicLOG.END_TIME >= log.EndDate))
+                        if ((record.START_TIME >= log.StartDate && record.START_TIME <= log.EndDate)
+                            || (record.END_TIME >= log.StartDate && record.END_TIME <= log.EndDate)
+                            || (record.START_TIME <= log.StartDate && record.END_TIME >= log.EndDate))
                         {
-                            AddRecord2List(log.LogType, dynamicLOG);
+                            AddRecord2List(log.LogType, record);
                         }
                         else
                         {
