@@ -18,7 +18,7 @@ namespace GALTETOR.Generic
 
                 bool jump = false;
                 int _sameRecordCounter = 0;
-                dynamic lastMaxRecord = null;
+                dynamic lastAvgRecord = null;
 
                 // Backup records are readed first
                 using (var backup = new QueuedLog(LogType.PowerMinRecord, log.StartDate, log.EndDate))
@@ -79,12 +79,12 @@ namespace GALTETOR.Generic
 
                         if (record.END_TIME > new DateTime(2100, 1, 1) && record.START_TIME > new DateTime(2100, 1, 1)) break;
 
-                        if (lastMaxRecord?.START_TIME == record.START_TIME && lastMaxRecord?.END_TIME == record.END_TIME)
+                        if (lastAvgRecord?.START_TIME == record.START_TIME && lastAvgRecord?.END_TIME == record.END_TIME)
                             _sameRecordCounter++;
                         else
                             _sameRecordCounter = 0;
 
-                        lastMaxRecord = record;
+                        lastAvgRecord = record;
                         if (_sameRecordCounter >= 5) break;
 
                         if (record.END_TIME < log.StartDate) break;
