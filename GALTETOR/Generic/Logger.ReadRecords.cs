@@ -23,7 +23,7 @@ namespace GALTETOR.Generic
                 var StartTime = log.EndDate;
                 bool Reset = false;
                 int Loop = 0;
-                dynamic pr = null;
+                dynamic previousRecord = null;
                 while (!_abortFlag && StartTime > log.StartDate && _isAutoRead)
                 {
                     if (log.LogType != LogType.EventRecord)
@@ -51,7 +51,7 @@ namespace GALTETOR.Generic
                             break;
                         }
 
-                        if (pr?.START_TIME == record.START_TIME && pr?.END_TIME == record.END_TIME)
+                        if (previousRecord?.START_TIME == record.START_TIME && previousRecord?.END_TIME == record.END_TIME)
                         {
                             Loop++;
                         }
@@ -59,7 +59,7 @@ namespace GALTETOR.Generic
                         {
                             Loop = 0;
                         }
-                        pr = record;
+                        previousRecord = record;
 
                         if (Loop >= 5) break;
 
