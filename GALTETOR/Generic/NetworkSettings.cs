@@ -153,11 +153,11 @@ namespace GALTETOR.Generic
                 ushort[] bufMain = new ushort[46];
                 // 64 registers starting at 16431, which is four 16-register alarm definitions. Set
                 // decodes this block as alarms 1 to 4.
-                ushort[] bufAlarm01to02 = new ushort[64];
+                ushort[] bufAlarm01to04 = new ushort[64];
                 // 64 registers starting at 16495, decoded by Set as alarms 5 to 8. In total this
                 // gives 46 + 64 + 64 = 174 registers.
-                ushort[] bufAlarm03to04 = new ushort[64];
-                ushort[] bufTotal = new ushort[bufMain.Length + bufAlarm01to02.Length + bufAlarm03to04.Length];
+                ushort[] bufAlarm05to08 = new ushort[64];
+                ushort[] bufTotal = new ushort[bufMain.Length + bufAlarm01to04.Length + bufAlarm05to08.Length];
 
                 // A result of zero is taken as success. Each later read runs only while result is
                 // still zero, so the first non-zero code is kept and the remaining reads are
@@ -165,9 +165,9 @@ namespace GALTETOR.Generic
                 ushort result = modbus.ReadMultipleRegisters(16385, bufMain, (ushort)(bufMain.Length));
 
                 if (result == 0)
-                    result = modbus.ReadMultipleRegisters(16431, bufAlarm01to02, (ushort)(bufAlarm01to02.Length));
+                    result = modbus.ReadMultipleRegisters(16431, bufAlarm01to04, (ushort)(bufAlarm01to04.Length));
                 if (result == 0)
-                    result = modbus.ReadMultipleRegisters(16495, bufAlarm03to04, (ushort)(bufAlarm03to04.Length));
+                    result = modbus.ReadMultipleRegisters(16495, bufAlarm05to08, (ushort)(bufAlarm05to08.Length));
 
                 // Set runs only when all three reads succeed. Otherwise the properties keep their
                 // earlier values.
@@ -176,8 +176,8 @@ namespace GALTETOR.Generic
                     // The copy order must match the register addresses, so that bufTotal[n] holds
                     // register 16385 + n. All the fixed offsets in Set depend on this.
                     bufMain.CopyTo(bufTotal, 0);
-                    bufAlarm01to02.CopyTo(bufTotal, bufMain.Length);
-                    bufAlarm03to04.CopyTo(bufTotal, bufMain.Length + bufAlarm01to02.Length);
+                    bufAlarm01to04.CopyTo(bufTotal, bufMain.Length);
+                    bufAlarm05to08.CopyTo(bufTotal, bufMain.Length + bufAlarm01to04.Length);
 
                     Set(bufTotal);
 
