@@ -33,7 +33,7 @@ namespace GALTETOR.Generic
 
         /// <summary>
         /// The dates are stored exactly as given, and StartDate is not checked to come before
-        /// EndDate. Every new request starts as Waiting.
+        /// EndDate. Every new request starts as InQueue.
         /// </summary>
         internal QueuedLog(LogType logType, DateTime startDate, DateTime endDate)
         {
