@@ -181,13 +181,13 @@ namespace MPR34X_CL.Generic
 
         //Model properties:
 
-        public LogReaderNET.Generic.ModelInfo Model { get { return Setter(); } }
+        public LogReaderNET.Generic.ModelInfo Model { get { return CreateModelInfo(); } }
 
         /// <summary>
         /// Every read of Model builds a new ModelInfo and runs this switch again; nothing is
         /// cached.
         /// </summary>
-        private LogReaderNET.Generic.ModelInfo Setter()
+        private LogReaderNET.Generic.ModelInfo CreateModelInfo()
         {
             // The lookup key is the four hex digits of register 0 followed by the two high hex
             // digits of register 1. For example, buf[0] = 0xA131 and buf[1] = 0x01xx give
