@@ -207,9 +207,9 @@ namespace GALTETOR.Generic
         /// A new ModelInfo is built on every read of Model, from the current DeviceId and
         /// DeviceVersionNo.
         /// </summary>
-        public ModelInfo Model => Setter();
+        public ModelInfo Model => CreateModelInfo();
 
-        private ModelInfo Setter()
+        private ModelInfo CreateModelInfo()
         {
             var modelInfo = new ModelInfo(DeviceId + DeviceVersionNo);
 
